@@ -1,0 +1,45 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace City
+{
+    public class MiniMapCameraController : MonoBehaviour
+    {
+        public Transform Player;
+        public Image TargetPointerImg;
+
+        public Transform Target;
+
+        private float _angle;
+
+        private void LateUpdate()
+        {
+            // Follow Player
+            Vector3 newCameraPosition = Player.transform.position;
+            newCameraPosition.y = transform.position.y;
+
+            transform.position = newCameraPosition;
+
+            // Rotate camera
+            transform.rotation = Quaternion.Euler(90f, Player.eulerAngles.y, 0f);
+
+            UpdateTargetPointer();
+        }
+
+        private void UpdateTargetPointer()
+        {
+            //x1 = Player, x2 = target
+            int neg = Player.position.x > Target.position.x ? 1 : 0;
+            // Evaluates to 180.
+            const float c = 180f*180f/180f;
+            // Equal x coordinates make this divide by zero. Atan of ±Infinity then gives ±90°, so
+            // the pointer still resolves.
+            float l = (Player.position.z - Target.position.z)/(Player.position.x - Target.position.x);
+            _angle = 180f/Mathf.PI* Mathf.Atan(l) + Player.eulerAngles.y + c * neg;
+
+            TargetPointerImg.transform.eulerAngles = new Vector3(
+                TargetPointerImg.transform.eulerAngles.x, TargetPointerImg.transform.eulerAngles.y,
+                _angle - 90f);
+        }
+    }
+}
