@@ -1,0 +1,128 @@
+// Stand-in for the Google Mobile Ads SDK's API types (GoogleMobileAds.Api) that the game's plug-in folder and its
+// ads controller use; an ad service that is not rebuilt. A request fills when the device is online and fails
+// when it is not; showing a rewarded video rewards and closes it.
+using System;
+using UnityEngine;
+
+namespace GoogleMobileAds.Api
+{
+    public class AdRequest
+    {
+        public class Builder
+        {
+            public Builder AddTestDevice(string id) => this;
+            public Builder SetGender(Gender gender) => this;
+            public Builder AddKeyword(string keyword) => this;
+            public AdRequest Build() => new AdRequest();
+        }
+    }
+
+    public class AdFailedToLoadEventArgs : EventArgs { public string Message { get; set; } }
+    public class CustomNativeEventArgs : EventArgs { }
+    public class Reward : EventArgs { public string Type { get; set; } public double Amount { get; set; } }
+
+    public class AdSize
+    {
+        public static readonly AdSize Banner = new AdSize(320, 50);
+        public static readonly AdSize SmartBanner = new AdSize(0, 0);
+        public AdSize(int width, int height) { Width = width; Height = height; }
+        public int Width { get; }
+        public int Height { get; }
+    }
+
+    public static class MobileAds
+    {
+        public static void Initialize(string appId) { }
+    }
+
+    internal static class AdNetwork
+    {
+        public static bool Fills => Application.internetReachability != NetworkReachability.NotReachable;
+    }
+
+    public class BannerView
+    {
+        public event EventHandler<EventArgs> OnAdLoaded;
+        public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
+
+        public BannerView(string adUnitId, AdSize size, AdPosition position) { AdUnitId = adUnitId; }
+        public string AdUnitId { get; }
+        public bool IsLoaded { get; private set; }
+        public bool IsShown { get; private set; }
+
+        public void LoadAd(AdRequest request)
+        {
+            IsLoaded = AdNetwork.Fills;
+            if (IsLoaded) { IsShown = true; OnAdLoaded?.Invoke(this, EventArgs.Empty); }
+            else OnAdFailedToLoad?.Invoke(this, new AdFailedToLoadEventArgs { Message = "No fill: network unavailable" });
+        }
+
+        public void Show() { if (IsLoaded) IsShown = true; }
+        public void Hide() => IsShown = false;
+        public void Destroy() { IsShown = IsLoaded = false; }
+    }
+
+    public class InterstitialAd
+    {
+        public event EventHandler<EventArgs> OnAdLoaded, OnAdOpening, OnAdClosed;
+        public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
+
+        public InterstitialAd(string adUnitId) { AdUnitId = adUnitId; }
+        public string AdUnitId { get; }
+        public int TimesShown { get; private set; }
+        bool _loaded;
+
+        public void LoadAd(AdRequest request)
+        {
+            _loaded = AdNetwork.Fills;
+            if (_loaded) OnAdLoaded?.Invoke(this, EventArgs.Empty);
+            else OnAdFailedToLoad?.Invoke(this, new AdFailedToLoadEventArgs { Message = "No fill: network unavailable" });
+        }
+
+        public bool IsLoaded() => _loaded;
+
+        public void Show()
+        {
+            if (!_loaded) return;
+            _loaded = false;
+            TimesShown++;
+            OnAdOpening?.Invoke(this, EventArgs.Empty);
+            OnAdClosed?.Invoke(this, EventArgs.Empty);
+        }
+
+        public void Destroy() => _loaded = false;
+    }
+
+    public class RewardBasedVideoAd
+    {
+        public static RewardBasedVideoAd Instance { get; private set; } = new RewardBasedVideoAd();
+
+        public event EventHandler<EventArgs> OnAdLoaded, OnAdOpening, OnAdStarted, OnAdClosed;
+        public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
+        public event EventHandler<Reward> OnAdRewarded;
+
+        bool _loaded;
+
+        public void LoadAd(AdRequest request, string adUnitId)
+        {
+            _loaded = AdNetwork.Fills;
+            if (_loaded) OnAdLoaded?.Invoke(this, EventArgs.Empty);
+            else OnAdFailedToLoad?.Invoke(this, new AdFailedToLoadEventArgs { Message = "No fill: network unavailable" });
+        }
+
+        public bool IsLoaded() => _loaded;
+
+        public void Show()
+        {
+            if (!_loaded) return;
+            _loaded = false;
+            OnAdOpening?.Invoke(this, EventArgs.Empty);
+            OnAdStarted?.Invoke(this, EventArgs.Empty);
+            OnAdRewarded?.Invoke(this, new Reward { Type = "reward", Amount = 1 });
+            OnAdClosed?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>Drops the listeners and state, for a new start of the game.</summary>
+        public static void Reset() => Instance = new RewardBasedVideoAd();
+    }
+}
