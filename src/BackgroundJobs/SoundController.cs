@@ -48,6 +48,25 @@ namespace BackgroundJobs
         public const int SOUND_CARSTART = 16;
         public const int SOUND_CARHIT = 17;
 
+        /// <summary>Named sounds that the screens play, on the codes above.</summary>
+        public enum InterfaceSounds
+        {
+            ButtonClick = SOUND_SELECT,
+            MenuClick = SOUND_TOGGLE
+        }
+
+        public enum GameplaySounds
+        {
+            CarNormal = SOUND_COMPLETE,
+            SirenSound = SOUND_FAIL,
+            DingDong = SOUND_NOTIFICATION
+        }
+
+        public static class Sound
+        {
+            public const int sportyGirlAudio = SOUND_BIKE_ENGINE;
+        }
+
         private static SoundController _instance;
 
 

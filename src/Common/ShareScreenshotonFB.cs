@@ -21,10 +21,11 @@ namespace Common
 
         private void Start()
         {
-            // The Button is added at runtime, and its click listener only logs.
+            // The Button is added at runtime; a click shares the saved screenshot.
             _screenshotImage = gameObject.GetComponent<Image>();
             _screenshotImage.gameObject.AddComponent<Button>().onClick.AddListener(() => {
                 Settings.PrintLog("Clicked");
+                StartCoroutine(ShareScreenshot());
             });
         }
 

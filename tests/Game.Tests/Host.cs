@@ -18,6 +18,12 @@ namespace Game.Tests
             Player.Reset();
             Application.persistentDataPath = DataDir;
             Player.LastException = null;
+            Common.Loc.CurrentLang = null;
+            Common.Loc.CurrentFont = null;
+            Common.SessionStore.FacebookConnectShown = false;
+            Facebook.Unity.FB.Reset();
+            Firebase.Messaging.FirebaseMessaging.Topics.Clear();
+            GoogleMobileAds.Api.RewardBasedVideoAd.Reset();
         }
 
         /// <summary>Builds objects as a scene file would, then runs Awake.</summary>
