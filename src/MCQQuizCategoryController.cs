@@ -66,10 +66,8 @@ public class MCQQuizCategoryController : MonoBehaviour {
             pathNoImage = Application.persistentDataPath + "/Resources/OfflineData/newNoImg.json";
             jString = File.ReadAllText(pathNoImage);
             jData = JsonMapper.ToObject(jString);
-            // The number of buttons comes from the root object's key count, while titles are read
-            // from the Categories array. The two must match in size, or indexing past Categories
-            // throws.
-            MCQCatSize = jData.Count;
+            // One button per entry of the Categories array.
+            MCQCatSize = jData["Categories"].Count;
             for (int i = 0; i < MCQCatSize; i++)
             {
                 // Copied so that each click handler captures its own index instead of the loop

@@ -58,6 +58,10 @@ namespace BackgroundJobs
             if (_bannerView == null)
             {
                 _bannerView = new BannerView(BannerAdUnitId, AdSize.SmartBanner, AdPosition.Bottom);
+            }
+            // A banner that failed to load (offline) is requested again, like the other ads.
+            if (!_bannerView.IsLoaded)
+            {
                 _bannerView.LoadAd(CreateAdRequest());
             }
             _bannerView.Show();

@@ -369,8 +369,8 @@ namespace Common
         void LoadScooterElements()
         {
             bool male = Settings.GetGender() == "M";
-            MaleBike.SetActive(male);
-            FemaleBike.SetActive(!male);
+            MaleScooter.SetActive(male);
+            FemaleScooter.SetActive(!male);
 
             if (Settings.GetCurrentLevel() == "lev_k1")
             {

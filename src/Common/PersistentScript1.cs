@@ -302,7 +302,7 @@ namespace Common
 
             if (File.Exists(sourceFilePath))
             {
-                byte[] filebytes = File.ReadAllBytes(sourceFilePath);
+                ZipFile.ExtractToDirectory(sourceFilePath, targetDirectoryPath, true);
             }
         }
 

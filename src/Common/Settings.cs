@@ -143,10 +143,10 @@ namespace Common
                 Firebase.Messaging.FirebaseMessaging.UnsubscribeAsync(vehicle + playedLevelNumber);
             }
 
-            // The subscribed topic uses the number read before the increment. These async calls
-            // are not awaited, so failures are not seen here.
+            // The subscribed topic is the newest unlocked level's. These async calls are not
+            // awaited, so failures are not seen here.
             Firebase.Messaging.FirebaseMessaging.UnsubscribeAsync("Installed");
-            Firebase.Messaging.FirebaseMessaging.SubscribeAsync(vehicle + unlockedLevelNumber);
+            Firebase.Messaging.FirebaseMessaging.SubscribeAsync(vehicle + GetUnlockedLevelFor(vehicle));
         }
 
         public static int GetCurrentLevelNumber()

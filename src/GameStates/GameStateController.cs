@@ -229,7 +229,8 @@ namespace GameStates
             var message = AdLoadErrorPanel.transform.GetChild(0).GetChild(1).GetComponent<Text>();
             var okButton = AdLoadErrorPanel.transform.GetChild(0).GetChild(2).GetComponent<Button>();
 
-            var buttonText = okButton.GetComponentInChildren<Text>();
+            // The panel is still inactive here, so its inactive children are searched too.
+            var buttonText = okButton.GetComponentInChildren<Text>(true);
 
             Loc.SetTextLarge(details, "ad_error_title", string.Empty, string.Empty);
             Loc.SetTextMedium(message, "ad_error_msg", string.Empty, string.Empty);

@@ -44,8 +44,8 @@ namespace MainMenu
         public void ShowModeSelectionWindow()
         {
             ModeSelectionPanel.SetActive(true);
-            // Progress is taken as a count out of 10, e.g. 4 finished gives a ring fill of 0.4.
-            ProgressRing.fillAmount = Common.Settings.GetProgressFor(_currentVehicle) / 10.0f;
+            // GetProgressFor is already the 0..1 share of levels unlocked, as the vehicle rings use it.
+            ProgressRing.fillAmount = Common.Settings.GetProgressFor(_currentVehicle);
             if (_currentVehicle.Equals("lev_k"))
             {
                 Common.Loc.SetTextMedium(TitleText, "dm_title_scooter");

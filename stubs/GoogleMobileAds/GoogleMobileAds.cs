@@ -2,6 +2,7 @@
 // ads controller use; an ad service that is not rebuilt. A request fills when the device is online and fails
 // when it is not; showing a rewarded video rewards and closes it.
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace GoogleMobileAds.Api
@@ -45,7 +46,10 @@ namespace GoogleMobileAds.Api
         public event EventHandler<EventArgs> OnAdLoaded;
         public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
 
-        public BannerView(string adUnitId, AdSize size, AdPosition position) { AdUnitId = adUnitId; }
+        /// <summary>Every banner made since the last reset, for a look at what the screen shows.</summary>
+        public static readonly List<BannerView> All = new List<BannerView>();
+
+        public BannerView(string adUnitId, AdSize size, AdPosition position) { AdUnitId = adUnitId; All.Add(this); }
         public string AdUnitId { get; }
         public bool IsLoaded { get; private set; }
         public bool IsShown { get; private set; }
@@ -70,6 +74,8 @@ namespace GoogleMobileAds.Api
         public InterstitialAd(string adUnitId) { AdUnitId = adUnitId; }
         public string AdUnitId { get; }
         public int TimesShown { get; private set; }
+        /// <summary>Interstitials shown by any ad since the last reset.</summary>
+        public static int TotalShown;
         bool _loaded;
 
         public void LoadAd(AdRequest request)
@@ -85,7 +91,7 @@ namespace GoogleMobileAds.Api
         {
             if (!_loaded) return;
             _loaded = false;
-            TimesShown++;
+            TimesShown++; TotalShown++;
             OnAdOpening?.Invoke(this, EventArgs.Empty);
             OnAdClosed?.Invoke(this, EventArgs.Empty);
         }
@@ -123,6 +129,6 @@ namespace GoogleMobileAds.Api
         }
 
         /// <summary>Drops the listeners and state, for a new start of the game.</summary>
-        public static void Reset() => Instance = new RewardBasedVideoAd();
+        public static void Reset() { Instance = new RewardBasedVideoAd(); BannerView.All.Clear(); InterstitialAd.TotalShown = 0; }
     }
 }

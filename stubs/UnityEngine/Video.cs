@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine's video player: a clip or URL prepares at once and plays as plain state;
+// Stand-in for the Unity engine's video player: a clip or URL prepares by the end of the frame (as the engine
+// prepares in the background, never within the call) and plays as plain state;
 // the host raises the end of the video with Finish().
 namespace UnityEngine.Video
 {
@@ -32,15 +33,18 @@ namespace UnityEngine.Video
         public bool isPlaying { get; private set; }
         public Texture texture { get; private set; }
 
-        public void Prepare()
+        public void Prepare() => Player.Schedule(0f, Ready);
+
+        void Ready()
         {
+            if (destroyed || isPrepared) return;
             isPrepared = source == VideoSource.Url ? !string.IsNullOrEmpty(url) : clip != null;
             if (!isPrepared) return;
             texture = new Texture2D(Screen.width, Screen.height);
             prepareCompleted?.Invoke(this);
         }
 
-        public void Play() { if (!isPrepared) Prepare(); isPlaying = isPrepared; }
+        public void Play() { if (!isPrepared) Ready(); isPlaying = isPrepared; }
         public void Pause() => isPlaying = false;
         public void Stop() { isPlaying = false; time = 0; }
 
