@@ -57,8 +57,9 @@ namespace UnityEngine
             var list = _deferred = new List<MonoBehaviour>();
             try { build(); }
             finally { _deferred = outer; }
+            // Awake runs for every script of an active object, enabled or not; OnEnable only for enabled ones.
             foreach (var mb in list)
-                if (!mb.destroyed && mb.gameObject.activeInHierarchy && mb.enabled && !mb.awoken) Awake(mb);
+                if (!mb.destroyed && mb.gameObject.activeInHierarchy && !mb.awoken) Awake(mb);
         }
 
         public static IEnumerable<GameObject> AllObjects() => Objects.Where(o => !o.destroyed).ToList();
@@ -88,15 +89,14 @@ namespace UnityEngine
         {
             foreach (var mb in Subtree(go).SelectMany(g => g.components.OfType<MonoBehaviour>()).ToList())
             {
-                if (!mb.enabled) continue;
                 if (active)
                 {
                     if (_deferred != null && !mb.awoken) continue;
-                    if (!mb.awoken) Awake(mb); else Call(mb, "OnEnable");
+                    if (!mb.awoken) Awake(mb); else if (mb.enabled) Call(mb, "OnEnable");
                 }
                 else
                 {
-                    if (mb.awoken) Call(mb, "OnDisable");
+                    if (mb.awoken && mb.enabled) Call(mb, "OnDisable");
                     Routines.RemoveAll(c => c.Owner == mb);
                 }
             }
