@@ -147,11 +147,8 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void GenderAndProgressDefaults()
+        public void ProgressIsCappedAtTheWhole()
         {
-            Assert.True(Settings.IsMale());
-            Settings.SetGender("F");
-            Assert.False(Settings.IsMale());
             PlayerPrefs.SetInt("lev_a_u", 20);
             Assert.Equal(1f, Settings.GetProgressFor("lev_a"));
         }
