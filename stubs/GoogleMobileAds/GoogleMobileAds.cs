@@ -38,7 +38,14 @@ namespace GoogleMobileAds.Api
 
     internal static class AdNetwork
     {
-        public static bool Fills => Application.internetReachability != NetworkReachability.NotReachable;
+        /// <summary>Fills a request when the device is online, and tells the ad's listeners either way.</summary>
+        public static bool Load(object ad, EventHandler<EventArgs> loaded, EventHandler<AdFailedToLoadEventArgs> failed)
+        {
+            var fills = Application.internetReachability != NetworkReachability.NotReachable;
+            if (fills) loaded?.Invoke(ad, EventArgs.Empty);
+            else failed?.Invoke(ad, new AdFailedToLoadEventArgs { Message = "No fill: network unavailable" });
+            return fills;
+        }
     }
 
     public class BannerView
@@ -56,9 +63,7 @@ namespace GoogleMobileAds.Api
 
         public void LoadAd(AdRequest request)
         {
-            IsLoaded = AdNetwork.Fills;
-            if (IsLoaded) { IsShown = true; OnAdLoaded?.Invoke(this, EventArgs.Empty); }
-            else OnAdFailedToLoad?.Invoke(this, new AdFailedToLoadEventArgs { Message = "No fill: network unavailable" });
+            IsShown = IsLoaded = AdNetwork.Load(this, OnAdLoaded, OnAdFailedToLoad);
         }
 
         public void Show() { if (IsLoaded) IsShown = true; }
@@ -80,9 +85,7 @@ namespace GoogleMobileAds.Api
 
         public void LoadAd(AdRequest request)
         {
-            _loaded = AdNetwork.Fills;
-            if (_loaded) OnAdLoaded?.Invoke(this, EventArgs.Empty);
-            else OnAdFailedToLoad?.Invoke(this, new AdFailedToLoadEventArgs { Message = "No fill: network unavailable" });
+            _loaded = AdNetwork.Load(this, OnAdLoaded, OnAdFailedToLoad);
         }
 
         public bool IsLoaded() => _loaded;
@@ -111,9 +114,7 @@ namespace GoogleMobileAds.Api
 
         public void LoadAd(AdRequest request, string adUnitId)
         {
-            _loaded = AdNetwork.Fills;
-            if (_loaded) OnAdLoaded?.Invoke(this, EventArgs.Empty);
-            else OnAdFailedToLoad?.Invoke(this, new AdFailedToLoadEventArgs { Message = "No fill: network unavailable" });
+            _loaded = AdNetwork.Load(this, OnAdLoaded, OnAdFailedToLoad);
         }
 
         public bool IsLoaded() => _loaded;
