@@ -415,13 +415,9 @@ namespace UnityEngine
                 return copy;
             }
             if (v is Events.UnityEventBase ev) return ev.CopyFor(map);
-            if (v is ICloneableByEngine c) return c.CloneFor(map);
             return v;
         }
     }
-
-    /// <summary>State that the engine keeps per component instance, copied when the object is instantiated.</summary>
-    internal interface ICloneableByEngine { object CloneFor(Dictionary<object, object> map); }
 
     public static class Time
     {
