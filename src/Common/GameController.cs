@@ -346,7 +346,7 @@ namespace Common
             } else if (Settings.GetCurrentLevel() == "lev_a8")
             {
                 CopyPositionRotation(BikeStartPoint, BikeLevel8StartPoint);
-                // Level 8 is the only level whose end point gets this tag. The tag is set before
+                // Level 8 of the bike and of the scooter tags its end point. The tag is set before
                 // the end point moves onto the level-8 marker.
                 BikeEndPoint.tag = "EndOfTrial";
                 CopyPositionRotation(BikeEndPoint, BikeLevel8EndPoint);
@@ -424,6 +424,7 @@ namespace Common
             else if (Settings.GetCurrentLevel() == "lev_k8")
             {
                 CopyPositionRotation(BikeStartPoint, BikeLevel8StartPoint);
+                BikeEndPoint.tag = "EndOfTrial";
                 CopyPositionRotation(BikeEndPoint, BikeLevel8EndPoint);
                 BikeLevel8Checkpoints.SetActive(true);
 

@@ -47,9 +47,7 @@ namespace GameStates
         public void ShowTrialCompleteScreen(GameObject panel)
         {
             panel.SetActive(true);
-            // The "_pass" flag is stored under the level name, whereas Settings.SetTrialPass
-            // stores it under the vehicle.
-            PlayerPrefs.SetInt(Settings.GetCurrentLevel() + "_pass", 1);
+            Settings.SetTrialPass(Settings.GetCurrentVehicle());
         }
 
         private void SetActionBtn()

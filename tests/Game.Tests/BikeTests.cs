@@ -496,14 +496,14 @@ namespace Game.Tests
         [Fact]
         public void LevelEightEndsInTheTrialPassWindow()
         {
-            var s = Build("lev_a8", movement: false);
+            var s = Build("lev_k8", movement: false, scooter: true);
             s.Bike.transform.position = new Vector3(0, 0, 97);
             Player.Trigger(s.Bike, s.Zone.GetComponent<Collider>());
             Player.RunFrames(5);
             Assert.Null(Player.LastException);
             Assert.True(s.PanelTrialPass.activeSelf);
             Assert.False(s.PanelCompleted.activeSelf);
-            Assert.Equal(1, PlayerPrefs.GetInt("lev_a8_pass"));
+            Assert.True(Settings.GetTrialPass());
             Assert.Equal(0f, Time.timeScale);
         }
 

@@ -600,7 +600,7 @@ namespace Game.Tests
             Assert.True(TrialPass.activeSelf);
             Assert.False(Completed.activeSelf);
             Assert.Equal(0f, Time.timeScale);
-            Assert.Equal(1, PlayerPrefs.GetInt("lev_b1_pass"));
+            Assert.True(Settings.GetTrialPass());
             Enter("OutOfTrack");
             Player.Collide(Car.gameObject, new Collision(Zone("Cone")));
             Assert.False(Failed.activeSelf);

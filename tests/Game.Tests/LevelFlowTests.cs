@@ -446,6 +446,7 @@ namespace Game.Tests
         [InlineData("lev_a3", "F")]
         [InlineData("lev_k5", "M")]
         [InlineData("lev_a8", "M")]
+        [InlineData("lev_k8", "F")]
         [InlineData("lev_k0", "F")]
         public void BikeAndScooterLevelsPlaceTheRiderByGender(string level, string gender)
         {
@@ -814,7 +815,7 @@ namespace Game.Tests
             Assert.True(_states.PanelTrialPass.activeSelf);
             Assert.False(_states.PanelCompleted.activeSelf);
             Assert.True(GameStateController.GameComplete);
-            Assert.Equal(1, PlayerPrefs.GetInt(level + "_pass"));
+            Assert.True(Settings.GetTrialPass());
             Assert.True(PlayerPrefs.HasKey(level + "_s"));
             bool car = level.StartsWith("lev_b");
             Assert.Equal(car, _trial.LevelsBtn.gameObject.activeSelf);
