@@ -149,14 +149,13 @@ namespace MainMenu
 
         private void _askFeedback()
         {
-            // By operator precedence the high MCQ score alone shows the button, even offline or
-            // after feedback was given. The other path needs internet, no earlier feedback and
-            // more than 3 levels unlocked for any vehicle.
+            // Needs internet and no earlier feedback, and then either more than 3 levels unlocked
+            // for any vehicle or a written-test high score above 10.
             FeedbackNotifButton.SetActive(Util.IsInternetAvailable() && PlayerPrefs.GetInt("ppFeedbackGiven", 0) == 0
                                           && (Settings.GetUnlockedLevelFor("lev_b") > 3 ||
                                               Settings.GetUnlockedLevelFor("lev_a") > 3 ||
-                                              Settings.GetUnlockedLevelFor("lev_k") > 3)
-                                          || PlayerPrefs.GetInt("HiScoreMCQ", 0) > 10);
+                                              Settings.GetUnlockedLevelFor("lev_k") > 3
+                                              || PlayerPrefs.GetInt("HiScoreMCQ", 0) > 10));
         }
 
         public void OnClickShowFeedbackWindow()
@@ -169,6 +168,7 @@ namespace MainMenu
         {
             var isInUpdatePeriod = Util.ShouldShowUpdatePrompt();
             UpdateNotifButton.SetActive(isInUpdatePeriod);
+            StartCoroutine(Util.CheckForNewVersion());
         }
 
         public void OnClickShowUpdateInfo()

@@ -34,8 +34,7 @@ namespace Game.Tests
         /// <summary>Online with the game's host served locally (every file 404 unless put), or offline.</summary>
         LocalServer Online()
         {
-            _server = new LocalServer("games.example");
-            return _server;
+            return _server ??= new LocalServer("games.example");
         }
 
         static GameObject Go(string name, Transform parent, bool active = true)
@@ -392,7 +391,8 @@ namespace Game.Tests
         [InlineData(true, "lev_k_u", 3, 0, false)]
         [InlineData(true, "lev_a_u", 4, 1, false)]
         [InlineData(false, "lev_a_u", 4, 0, false)]
-        [InlineData(false, "HiScoreMCQ", 11, 1, true)]
+        [InlineData(true, "HiScoreMCQ", 11, 0, true)]
+        [InlineData(false, "HiScoreMCQ", 11, 1, false)]
         public void FeedbackButtonRule(bool online, string key, int value, int feedbackGiven, bool shown)
         {
             PlayerPrefs.SetInt(key, value);
@@ -422,9 +422,11 @@ namespace Game.Tests
         [Fact]
         public void UpdateButtonAndPanelReadTheRemoteVersion()
         {
-            PlayerPrefs.SetInt("updated_version", 20190101);
+            Online().Put("/api/nepal-driving-test/version.txt", "20250301\nnotes");
             Menu(true);
-            _server.Put("/api/nepal-driving-test/version.txt", "20250301\nnotes");
+            Assert.False(Main.UpdateNotifButton.activeSelf);
+            var fx = Fx;
+            Reload();
             Assert.True(Main.UpdateNotifButton.activeSelf);
 
             Main.OnClickShowUpdateInfo();
@@ -432,7 +434,7 @@ namespace Game.Tests
             Assert.False(Main.UpdateNotifButton.activeSelf);
             Assert.True(Main.UpdatePanel.activeSelf);
             Assert.Equal("Update Available", Main.UpdatePanel.transform.Find("UpdateTitle").GetComponent<Text>().text);
-            Assert.Contains("notification", Sounds());
+            Assert.Contains(fx.OneShots, c => c.name == "notification");
             Assert.Equal(20250301, PlayerPrefs.GetInt("updated_version"));
             Assert.Equal(Util.GetToday(), PlayerPrefs.GetInt("game_version_lastchecked"));
 
