@@ -104,13 +104,12 @@ public class LearningMenuController : MonoBehaviour {
         //Show Progress Bar according to saved data
 
         UnityEngine.UI.Image CarProgress = SelectCarButton.transform.GetChild(2).GetComponent<UnityEngine.UI.Image>();
-        // Level 1 means nothing done. Each car level beyond it adds 0.1, so UnlockedLevel 11 fills
-        // the ring. Bike and scooter use 0.125 per level, so level 9 fills them.
-        CarProgress.fillAmount = ((PlayerPrefs.GetInt("UnlockedLevel",1)-1) * 0.1f);
+        // Each ring shows the progress the level flow saves for its vehicle, as the main menu does.
+        CarProgress.fillAmount = Common.Settings.GetProgressFor("lev_b");
         UnityEngine.UI.Image BikeProgress = SelectBikeButton.transform.GetChild(2).GetComponent<UnityEngine.UI.Image>();
-        BikeProgress.fillAmount = ((PlayerPrefs.GetInt("BikeUnlockedLevel", 1)-1) * 0.125f);
+        BikeProgress.fillAmount = Common.Settings.GetProgressFor("lev_a");
         UnityEngine.UI.Image ScooterProgress = SelectScooterButton.transform.GetChild(2).GetComponent<UnityEngine.UI.Image>();
-        ScooterProgress.fillAmount = ((PlayerPrefs.GetInt("ScooterUnlockedLevel", 1)-1) * 0.125f);
+        ScooterProgress.fillAmount = Common.Settings.GetProgressFor("lev_k");
 
     }
 

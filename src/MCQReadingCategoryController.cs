@@ -59,7 +59,7 @@ public class MCQReadingCategoryController : MonoBehaviour
 
             string ImagePath=jData["Categories"][i]["catImagePath"].ToString();
             
-            string LocalPath=Application.persistentDataPath +"/Resources/OfflineData/OfflineImages/SubCategoryImages/"+ImagePath.Replace("https://files.example/drivingFiles/categoryImages/",string.Empty);
+            string LocalPath=Application.persistentDataPath +"/Resources/OfflineData/OfflineImages/SubCategoryImages/"+ImagePath.Replace("https://files-host.example/drivingFiles/categoryImages/",string.Empty);
 
             CatButton.GetComponentInChildren<Image>().sprite = GetSpriteFromImgPath(LocalPath);
             CatButton.transform.localScale=new Vector3(1,1,1);

@@ -62,7 +62,7 @@ public class SignReadingCategoryController : MonoBehaviour
             // Strips the download URL prefix to find the local copy, e.g.
             // ".../categoryImages/b.png" becomes ".../SubCategoryImages/b.png". This is the same
             // folder the MCQ topics use.
-            string LocalPath=Application.persistentDataPath +"/Resources/OfflineData/OfflineImages/SubCategoryImages/"+ImagePath.Replace("https://files.example/drivingFiles/categoryImages/",string.Empty);
+            string LocalPath=Application.persistentDataPath +"/Resources/OfflineData/OfflineImages/SubCategoryImages/"+ImagePath.Replace("https://files-host.example/drivingFiles/categoryImages/",string.Empty);
 
             CatButton.GetComponentInChildren<Image>().sprite = GetSpriteFromImgPath(LocalPath);
             CatButton.transform.localScale=new Vector3(1,1,1);

@@ -356,8 +356,7 @@ public class WrittenTestTests : Host
     [Fact]
     public void LearningMenuShowsReadingMessageAndVehiclePanelWithGenderAndProgress()
     {
-        PlayerPrefs.SetInt("UnlockedLevel", 6);
-        PlayerPrefs.SetInt("BikeUnlockedLevel", 9);
+        for (int i = 0; i < 5; i++) { if (i < 3) Settings.UnlockNextLevelFor("lev_b", "lev_b" + i); Settings.UnlockNextLevelFor("lev_a", "lev_a" + i); }
         LearningMenuController m = null; GameObject panel = null; Button car = null, bike = null, scooter = null; Toggle male = null, female = null;
         Player.AddScene("LearningMenu", () =>
         {
@@ -384,7 +383,7 @@ public class WrittenTestTests : Host
         Btn("CarTest", null, m.GoToDrivingMenu).Click();
         Assert.True(panel.activeSelf);
         Assert.True(female.isOn && !male.isOn);
-        Assert.Equal(new[] { 0.5f, 1f, 0f }, new[] { car, bike, scooter }.Select(b => b.transform.GetChild(2).GetComponent<Image>().fillAmount));
+        Assert.Equal(new[] { 0.27f, 0.56f, 0f }, new[] { car, bike, scooter }.Select(b => b.transform.GetChild(2).GetComponent<Image>().fillAmount));
 
         male.isOn = true;
         Assert.Equal("M", PlayerPrefs.GetString("pref_gender"));
@@ -472,7 +471,7 @@ public class WrittenTestTests : Host
     {
         Directory.CreateDirectory(Path.Combine(OfflineDir, "OfflineImages", "SubCategoryImages"));
         var cats = Titles.Select((t, i) =>
-            "{\"title\":[\"np" + i + "\",\"" + t + "\"],\"catImagePath\":\"https://files.example/drivingFiles/categoryImages/c" + i + ".png\",\"questions\":[{\"ImagePath\":\"x\"}]}");
+            "{\"title\":[\"np" + i + "\",\"" + t + "\"],\"catImagePath\":\"https://files-host.example/drivingFiles/categoryImages/c" + i + ".png\",\"questions\":[{\"ImagePath\":\"x\"}]}");
         File.WriteAllText(Path.Combine(OfflineDir, file), "{\"Categories\":[" + string.Join(",", cats) + "]}");
         for (int i = 0; i < Titles.Length; i++)
         {
