@@ -222,7 +222,7 @@ namespace GameStates
 
         /// <summary>
         /// Each unlocked level past the first counts 3%, capped at 100; passing the trial forces
-        /// 100 and also stores an unlocked level value of 11 as a side effect.
+        /// 100.
         /// </summary>
         private static float GetProgress()
         {
@@ -232,7 +232,6 @@ namespace GameStates
             if (Settings.GetTrialPass())
             {
                 progress = 100f;
-                PlayerPrefs.SetInt("UnlockedLevel", 11);
             }
 
             return Math.Min(100f, progress);
