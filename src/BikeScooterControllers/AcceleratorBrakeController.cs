@@ -67,7 +67,7 @@ namespace BikeScooterControllers
             }
         }
 
-        void FixedUpdate()
+        void Update()
         {//Get Input From Keyboard
             // Keyboard input feeds the same handlers as the on-screen buttons, passing null
             // because they ignore the event data.

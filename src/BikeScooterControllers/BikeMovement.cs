@@ -558,6 +558,9 @@ namespace BikeScooterControllers
                 _leftLeg1.transform.localEulerAngles = Vector3.Lerp(_leftLeg1.transform.localEulerAngles, LeftLeg1StopAngle, Time.deltaTime * 2f);
                 _leftLeg2.transform.localEulerAngles = Vector3.Lerp(_leftLeg2.transform.localEulerAngles, LeftLeg2StopAngle, Time.deltaTime * 2f);
                 _leftLeg3.transform.localEulerAngles = Vector3.Lerp(_leftLeg3.transform.localEulerAngles, LeftLeg3StopAngle, Time.deltaTime * 2f);
+                _rightLeg1.transform.localEulerAngles = Vector3.Lerp(_rightLeg1.transform.localEulerAngles, RightLeg1StopAngle, Time.deltaTime * 2f);
+                _rightLeg2.transform.localEulerAngles = Vector3.Lerp(_rightLeg2.transform.localEulerAngles, RightLeg2StopAngle, Time.deltaTime * 2f);
+                _rightLeg3.transform.localEulerAngles = Vector3.Lerp(_rightLeg3.transform.localEulerAngles, RightLeg3StopAngle, Time.deltaTime * 2f);
             }
 
             // The turn blend is set outright each frame, not eased, so the upper body follows the
@@ -617,6 +620,9 @@ namespace BikeScooterControllers
                 BLeftLeg1.transform.localEulerAngles = Vector3.Lerp(BLeftLeg1.transform.localEulerAngles, BLeftLeg1StopAngle, Time.deltaTime * 2);
                 BLeftLeg2.transform.localEulerAngles = Vector3.Lerp(BLeftLeg2.transform.localEulerAngles, BLeftLeg2StopAngle, Time.deltaTime * 2);
                 BLeftLeg3.transform.localEulerAngles = Vector3.Lerp(BLeftLeg3.transform.localEulerAngles, BLeftLeg3StopAngle, Time.deltaTime * 2);
+                BRightLeg1.transform.localEulerAngles = Vector3.Lerp(BRightLeg1.transform.localEulerAngles, BRightLeg1StopAngle, Time.deltaTime * 2);
+                BRightLeg2.transform.localEulerAngles = Vector3.Lerp(BRightLeg2.transform.localEulerAngles, BRightLeg2StopAngle, Time.deltaTime * 2);
+                BRightLeg3.transform.localEulerAngles = Vector3.Lerp(BRightLeg3.transform.localEulerAngles, BRightLeg3StopAngle, Time.deltaTime * 2);
             }
 
             if (Wc[0].steerAngle < 0)

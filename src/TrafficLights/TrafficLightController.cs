@@ -98,6 +98,11 @@ public class TrafficLightController : MonoBehaviour
 			 RedLight();
 			 yield return new WaitForSeconds(5.0f);
 		}
+		else
+		{
+			//wait a frame while inactive, so the loop does not restart at once
+			yield return null;
+		}
 		//call the transition method again (kind of looping function)
 		StartCoroutine(TrafficLightTransition());
 	}

@@ -288,12 +288,22 @@ namespace Game.Tests
             Assert.Equal(0f, s.BrakeLever.transform.eulerAngles.z, 2);
 
             Input.Press(KeyCode.UpArrow);
-            Player.Frame();
+            Player.RunFrames(2);
             Assert.Equal(700f, s.RearWheel.motorTorque);
             Assert.Equal(0f, s.FrontWheel.motorTorque);
             Input.Release(KeyCode.UpArrow);
-            Player.Frame();
+            Player.RunFrames(2);
             Assert.Equal(0f, s.RearWheel.motorTorque);
+            // Rendered frames twice as fast as physics steps: every press and release is still seen.
+            Player.FrameTime = 0.01f;
+            try
+            {
+                Input.Press(KeyCode.UpArrow); Player.Frame();
+                Assert.True(AcceleratorBrakeController.AccPressed);
+                Input.Release(KeyCode.UpArrow); Player.Frame();
+                Assert.False(AcceleratorBrakeController.AccPressed);
+            }
+            finally { Player.FrameTime = 0.02f; }
 
             Input.Press(KeyCode.Space);
             Player.Frame();
@@ -325,9 +335,16 @@ namespace Game.Tests
             Assert.Equal(-36f, s.FrontWheel.steerAngle, 2);
 
             var leg = s.RiderLeg.transform.localEulerAngles;
+            // The right leg of each rig: the girl's and, one level deeper, the cowboy's.
+            var rightLegs = new[] { s.RiderLeg.transform.parent.GetChild(1), s.Bike.transform.Find("CowBoy").GetChild(0).GetChild(1).GetChild(1) };
+            var standing = rightLegs.Select(t => t.localEulerAngles).ToArray();
             s.Rb.velocity = new Vector3(0, 0, 5);
             Player.RunFrames(10);
             Assert.NotEqual(leg, s.RiderLeg.transform.localEulerAngles);
+            // Slowing down, both legs of both rigs ease back to the stop pose.
+            s.Rb.velocity = Vector3.zero;
+            Player.RunFrames(300);
+            for (int i = 0; i < 2; i++) Assert.True(Vector3.Distance(standing[i], rightLegs[i].localEulerAngles) < 0.5f);
         }
 
         [Fact]

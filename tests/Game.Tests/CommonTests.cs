@@ -264,6 +264,15 @@ namespace Game.Tests
             Assert.Equal(lit == TrafficLightController.Red ? Color.red : Color.gray, indicator.Red.color);
             Assert.True(indicator.Red.enabled);
             VirtualTrafficLightIndicatorScript.ShouldShow = false;
+
+            // Switched off, the light holds once its cycle ends, and cycles again when switched back on.
+            light.Trafficlightactive = false;
+            Player.RunSeconds(21);
+            var held = TrafficLightController.CurrentLight;
+            Player.RunSeconds(10);
+            Assert.Equal(held, TrafficLightController.CurrentLight);
+            light.Trafficlightactive = true;
+            Assert.True(Player.RunUntil(() => TrafficLightController.CurrentLight != held, 1500));
         }
     }
 }
