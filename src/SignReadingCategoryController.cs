@@ -64,7 +64,8 @@ public class SignReadingCategoryController : MonoBehaviour
             // folder the MCQ topics use.
             string LocalPath=Application.persistentDataPath +"/Resources/OfflineData/OfflineImages/SubCategoryImages/"+ImagePath.Replace("https://files-host.example/drivingFiles/categoryImages/",string.Empty);
 
-            CatButton.GetComponentInChildren<Image>().sprite = GetSpriteFromImgPath(LocalPath);
+            // An image not downloaded yet leaves the button's own icon.
+            if(File.Exists(LocalPath)) CatButton.GetComponentInChildren<Image>().sprite = GetSpriteFromImgPath(LocalPath);
             CatButton.transform.localScale=new Vector3(1,1,1);
             Button SelCat=CatButton.GetComponent<Button>();
             Text Catname=SelCat.GetComponentInChildren<Text>();

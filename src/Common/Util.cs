@@ -55,7 +55,7 @@ namespace Common
             Settings.PrintLog("Today is: " + GetToday());
             if (lastUpdatedOn < GetToday())
             {
-                var connection = new WWW(Const.RemoteGameVersion);
+                using var connection = new WWW(Const.RemoteGameVersion);
                 yield return connection;
 
                 // After yielding on a WWW it is normally done, and the early exit only covers an

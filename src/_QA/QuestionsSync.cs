@@ -37,7 +37,7 @@ namespace _QA
 		IEnumerator DownloadTextQuestions()
 		{
 			yield return new WaitForSeconds(1.0f);
-			WWW connection = new WWW("https://games.example/api/nepal-driving-test/questions/mcq-text.txt");
+			using WWW connection = new WWW("https://games.example/api/nepal-driving-test/questions/mcq-text.txt");
 			yield return connection;
 			if (!connection.isDone || !string.IsNullOrEmpty(connection.error))
 			{

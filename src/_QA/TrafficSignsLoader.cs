@@ -132,7 +132,7 @@ namespace _QA
         }
 
 
-        void FixedUpdate()
+        void Update()
         {
             // Escape is the Android back key; it returns to the main menu.
             if (Input.GetKeyDown(KeyCode.Escape))

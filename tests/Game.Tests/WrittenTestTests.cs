@@ -347,7 +347,9 @@ public class WrittenTestTests : Host
         Player.RunSeconds(2f);
         Assert.Equal(0f, l.DangerScroller.horizontalNormalizedPosition);
 
+        Player.FrameTime = 0.01f; // a press on a frame without a fixed step
         Escape();
+        Player.FrameTime = 0.02f;
         Assert.Equal("Menu-Main", SceneManager.GetActiveScene().name);
     }
 
@@ -529,6 +531,7 @@ public class WrittenTestTests : Host
         PlayerPrefs.SetString("pref_language", lang);
         PlayerPrefs.SetInt((mcq ? "HiScoreMCQ" : "HiScoreSign") + 1, 100);
         WriteCategories(mcq ? "newNoImg.json" : "new.json");
+        File.Delete(Path.Combine(OfflineDir, "OfflineImages", "SubCategoryImages", "c0.png")); // not downloaded yet
         var s = StartList(list);
 
         Assert.Equal(lang == "e" ? "Select a Topic" : "lzif{s %fGg'xf];", s.Title.text);
