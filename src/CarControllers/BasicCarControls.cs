@@ -259,16 +259,15 @@ namespace CarControllers
 
             Wheelcolliders[3].steerAngle = Wheelcolliders[2].steerAngle = SteeringController.GetInstance().GetTurningAngle();
 
-            if (Mathf.Abs(Rb.velocity.magnitude) < 1)
+            if (Mathf.Abs(Rb.velocity.magnitude) < 1 || _speedLimit == 0)
             {
                 SoundController.GetInstance().SetEngineSoundPitch(0.3f);
             }
             else
             {
                 // Engine pitch rises linearly from 0.3 at rest to 0.6 at the gear's limit.
-                // Example: at 10 u/s in gear 1 (limit 15), pitch is 0.3 + 3/15 = 0.5. Below 1 u/s
-                // the pitch is fixed, which also avoids dividing by zero in neutral, where the
-                // limit is 0.
+                // Example: at 10 u/s in gear 1 (limit 15), pitch is 0.3 + 3/15 = 0.5. Below 1 u/s,
+                // and in neutral, where the limit is 0, the pitch stays at idle.
                 SoundController.GetInstance().SetEngineSoundPitch(0.3f + (0.3f * Rb.velocity.magnitude) / _speedLimit);
             }
 

@@ -53,7 +53,7 @@ namespace CarControllers
 		public void ShowTutorial( bool show )
 		{
 			SteeringTutorialFinger.gameObject.SetActive( show );
-		    SteeringTutorial.enabled = true;
+		    SteeringTutorial.enabled = show;
 		}
 
 		private static SteeringController _instance;

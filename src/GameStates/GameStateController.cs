@@ -145,7 +145,7 @@ namespace GameStates
             PanelPaused.gameObject.SetActive(false);
             Time.timeScale = 1f;
             SoundController.GetInstance().ResumeEngineSound();
-            OnGameStart();
+            AdsController.GetInstance().HideBanner();
         }
 
         public void OnClickRestart()

@@ -233,8 +233,8 @@ namespace GameStates
         }
 
         /// <summary>
-        /// offsetX is only logged here; OnRight uses the rect's xMax plus its width as an absolute
-        /// x, unlike the side-wise version which adds to the target position.
+        /// OnRight places the finger right of the target: its rect's xMax plus its width, plus
+        /// offsetX, from the target's position.
         /// </summary>
         public void ShowHintUpDownOn(GameObject target, int from, int on = OnCenter, float offsetX =0, float offsetY =0)
         {
@@ -246,7 +246,7 @@ namespace GameStates
             else if (on == OnRight)
             {
                 Settings.PrintLog("offsetx " + offsetX);
-                var newPosition = new Vector3(target.GetComponent<RectTransform>().rect.xMax + target.GetComponent<RectTransform>().rect.width, target.transform.position.y + offsetY, 0);
+                var newPosition = new Vector3(target.transform.position.x + target.GetComponent<RectTransform>().rect.xMax + target.GetComponent<RectTransform>().rect.width + offsetX, target.transform.position.y + offsetY, 0);
                 StartCoroutine(_showHintOn(newPosition, from, 30));
             }
 

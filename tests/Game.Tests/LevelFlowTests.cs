@@ -642,7 +642,8 @@ namespace Game.Tests
             Assert.False(_states.PanelPaused.activeSelf);
             Assert.Equal(1f, Time.timeScale);
             Assert.True(Sound.EngineSoundSource.isPlaying);
-            Assert.Equal(0, GameStateController.Mistake);
+            // Pausing keeps the mistakes made so far.
+            Assert.Equal(2, GameStateController.Mistake);
         }
 
         [Theory]
@@ -778,7 +779,7 @@ namespace Game.Tests
             Player.RunSeconds(1.1f);
             Assert.False(_tips.Animator.GetBool("showInstruction"));
 
-            var target = Go("Accelerator");
+            var target = Make<Image>("Accelerator").gameObject;
             target.transform.position = new Vector3(100, 100, 0);
             _tips.ShowHintUpDownOn(target, InstructionController.FromTop);
             Player.Frame();
@@ -786,6 +787,9 @@ namespace Game.Tests
             Assert.False(_tips.AnimatedFingerSide.activeSelf);
             Assert.Equal(new Vector3(100, 100 + Screen.height * 0.15f, 0), _tips.AnimatedFingerUpDown.transform.position);
             Assert.Equal(180f, _tips.AnimatedFingerUpDown.transform.eulerAngles.z, 2);
+            // On the right: beside the 100-wide target, by the offset.
+            _tips.ShowHintUpDownOn(target, InstructionController.FromTop, InstructionController.OnRight, 5);
+            Assert.Equal(255f, _tips.AnimatedFingerUpDown.transform.position.x);
             _tips.HideHint();
             Player.Frame();
             Assert.False(_tips.AnimatedFingerUpDown.activeSelf);
