@@ -78,8 +78,8 @@ public class CustomAdManager : MonoBehaviour
 
     public void fetchCustomAd()
     {
-        // Cleared only at the end of DownloadVideo; an offline start or failed request leaves it
-        // true, so loaders will not call fetchCustomAd again and keep polling.
+        // Cleared when the fetch ends, whether it made the ad ready or failed, so a later loader
+        // can fetch again.
         fetchingInProgress = true;
         GetJsonString();
     }
@@ -96,15 +96,22 @@ public class CustomAdManager : MonoBehaviour
         else
         {
             Debug.Log("Internet not available");
+            fetchingInProgress = false;
         }
     }
 
     IEnumerator DownloadJsonFile()
     {
-        WWW www = new WWW(jsonFileUrl);
+        using WWW www = new WWW(jsonFileUrl);
         while (!www.isDone)
         {
             yield return new WaitForSeconds(0.5f);
+        }
+
+        if (!string.IsNullOrEmpty(www.error))
+        {
+            fetchingInProgress = false;
+            yield break;
         }
 
         if (!File.Exists(dirPath + "/jsonFile.json"))
@@ -121,7 +128,15 @@ public class CustomAdManager : MonoBehaviour
         File.WriteAllText(jsonFilePath, $"{jsonstring}");
         Debug.Log(jsonstring);
 
-        GetJsonData();
+        try
+        {
+            GetJsonData();
+        }
+        catch (Exception e)
+        {
+            Debug.Log(e.Message);
+            fetchingInProgress = false;
+        }
     }
 
     private void GetJsonData()
@@ -129,8 +144,8 @@ public class CustomAdManager : MonoBehaviour
         string jsonText = File.ReadAllText(jsonFilePath);
 
         jData = JsonMapper.ToObject(jsonText);
-        // Each entry needs videoLink, imageLink and playstoreLink keys; unlike LocalAds there is
-        // no try/catch, so a malformed feed throws out of the coroutine.
+        // Each entry needs videoLink, imageLink and playstoreLink keys; a malformed feed throws,
+        // which DownloadJsonFile catches and logs.
         for (int i = 0; i < jData.Count; i++)
         {
             CustomAdClass adsClass = new CustomAdClass();
@@ -143,19 +158,30 @@ public class CustomAdManager : MonoBehaviour
             adsList.Add(adsClass);
         }
 
-        // Started even with an empty list; Random.Range(0, 0) returns 0 and indexing adsList then
-        // throws.
-        StartCoroutine(DownloadVideo());
+        if (adsList.Count > 0)
+        {
+            StartCoroutine(DownloadVideo());
+        }
+        else
+        {
+            fetchingInProgress = false;
+        }
     }
 
     IEnumerator DownloadVideo()
     {
         randomIndex = UnityEngine.Random.Range(0, adsList.Count);
-        WWW videoURL = new WWW(adsList[randomIndex].videoLink.ToString());
+        using WWW videoURL = new WWW(adsList[randomIndex].videoLink.ToString());
 
         while (!videoURL.isDone)
         {
             yield return new WaitForSeconds(0.5f);
+        }
+
+        if (!string.IsNullOrEmpty(videoURL.error))
+        {
+            fetchingInProgress = false;
+            yield break;
         }
 
         if (!File.Exists(videoPath))
@@ -176,11 +202,17 @@ public class CustomAdManager : MonoBehaviour
 
         // image download
 
-        WWW imageURL = new WWW(adsList[randomIndex].imageLink.ToString());
+        using WWW imageURL = new WWW(adsList[randomIndex].imageLink.ToString());
 
         while (!imageURL.isDone)
         {
             yield return new WaitForSeconds(0.25f);
+        }
+
+        if (!string.IsNullOrEmpty(imageURL.error))
+        {
+            fetchingInProgress = false;
+            yield break;
         }
 
         File.WriteAllBytes(imagePath, imageURL.bytes);

@@ -119,7 +119,6 @@ public class FullScreenAdLoader : MonoBehaviour
 
     public void InstallAps()
     {
-        // Uses a fixed link rather than the appLink saved from the feed.
-        Application.OpenURL(Common.Const.RemoteAppLink);
+        Application.OpenURL(PlayerPrefs.GetString("appLink", Common.Const.RemoteAppLink));
     }
 }

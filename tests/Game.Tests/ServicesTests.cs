@@ -8,6 +8,7 @@ using Firebase.Messaging;
 using GameStates;
 using GoogleMobileAds.Api;
 using MainMenu;
+using OfflineAds.Scripts;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -416,6 +417,57 @@ namespace Game.Tests
             l.States.ShowLevelCompleteWindow();
             Assert.Equal(3, PlayerPrefs.GetInt("lev_a_u"));
             Assert.Equal(new[] { "lev_a3" }, FirebaseMessaging.Topics);
+        }
+
+        // ---- downloaded ads --------------------------------------------------------------------
+
+        // Offline, or a feed, video or image that fails: no ad shows, and the next screen fetches it again.
+        [Theory]
+        [InlineData(null, null)]
+        [InlineData("/videoAds/localAds.json", null)]
+        [InlineData("/videoAds/localAds.json", "<html>")]
+        [InlineData("/videoAds/ad.mp4", null)]
+        [InlineData("/videoAds/ad.png", null)]
+        public void AFailedAdDownloadShowsNothingAndTheNextScreenFetchesItAgain(string path, string body)
+        {
+            const string link = "https://play.example/app", ad = "https://videoads.example/videoAds/ad.";
+            using var server = new LocalServer("videoads.example", "games.example");
+            server.Put("/videoAds/ad.mp4", new byte[] { 9, 8, 7 });
+            server.Put("/videoAds/ad.png", new Texture2D(3, 2).EncodeToPNG());
+            server.Put("/videoAds/localAds.json", $"[{{\"videoLink\":\"{ad}mp4\",\"imageLink\":\"{ad}png\",\"playstoreLink\":\"{link}\"}}]");
+            server.Put("/api/nepal-driving-test/bigyapan/android-ads.json", $"[{{\"video\":\"{ad}mp4\",\"image\":\"{ad}png\",\"link\":\"{link}\"}}]");
+            var good = path == null ? null : server.Files[path];
+            if (path == null) Player.SetNetwork(NetworkReachability.NotReachable);
+            else if (body == null) server.Files.TryRemove(path, out _);
+            else server.Put(path, body);
+            LocalAds.LocalAdDisplayed = false;
+            Handheld.PlayedMovies.Clear();
+            FullScreenAdLoader loader = null;
+            LocalAds local = null;
+            Player.AddScene("Menu", () =>
+            {
+                var card = new GameObject("Card");
+                Make<Image>("AdImage", card.transform);
+                loader = Make<FullScreenAdLoader>("Ads");
+                loader.RewardedInstallCard = card;
+                local = Make<LocalAds>("LocalAds");
+                local.InstallCard = new GameObject("LocalCard");
+                Make<Image>("AdImage", local.InstallCard.transform);
+                local.VideoBoxImg = new GameObject("Box");
+                Make<RawImage>("Video", local.VideoBoxImg.transform);
+            });
+            Player.Start();
+            Player.RunSeconds(3f);
+            Assert.Empty(Handheld.PlayedMovies);
+            Assert.Equal(path != null && path.EndsWith(".json"), local.GetComponent<UnityEngine.Video.VideoPlayer>() != null);
+
+            Player.SetNetwork(NetworkReachability.ReachableViaLocalAreaNetwork);
+            if (path != null) server.Put(path, good);
+            SceneManager.LoadScene("Menu");
+            Player.RunSeconds(1f);
+            Assert.Equal(new[] { CustomAdManager.Instance.videoPath }, Handheld.PlayedMovies);
+            loader.InstallAps();
+            Assert.Equal(new[] { link }, Application.OpenedUrls);
         }
     }
 }

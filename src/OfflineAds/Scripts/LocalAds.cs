@@ -121,7 +121,7 @@ namespace OfflineAds.Scripts
 
         private IEnumerator DownloadJsonFile()
         {
-            var www = new WWW(_localAdsJsonUrl);
+            using var www = new WWW(_localAdsJsonUrl);
             while (!www.isDone)
             {
                 yield return new WaitForSeconds(0.5f);
@@ -181,20 +181,30 @@ namespace OfflineAds.Scripts
             // Random.Range with int bounds excludes the max, so the index is always valid; the
             // list is non-empty here because GetJsonData only starts this when Count > 0.
             _randomIndex = UnityEngine.Random.Range(0, _adsList.Count);
-            var videoUrl = new WWW(_adsList[_randomIndex].video);
+            using var videoUrl = new WWW(_adsList[_randomIndex].video);
             while (!videoUrl.isDone)
             {
                 yield return new WaitForSeconds(0.5f);
+            }
+
+            if (!string.IsNullOrEmpty(videoUrl.error))
+            {
+                yield break;
             }
 
             // The video is written before the image is fetched, so ShowFullScreenVideoAd can find
             // video.mp4 from an earlier run while image still holds that earlier ad's picture.
             File.WriteAllBytes(_videoPath, videoUrl.bytes);
 
-            var imageUrl = new WWW(_adsList[_randomIndex].image);
+            using var imageUrl = new WWW(_adsList[_randomIndex].image);
             while (!imageUrl.isDone)
             {
                 yield return new WaitForSeconds(0.25f);
+            }
+
+            if (!string.IsNullOrEmpty(imageUrl.error))
+            {
+                yield break;
             }
 
             File.WriteAllBytes(_imagePath, imageUrl.bytes);
