@@ -107,6 +107,10 @@ namespace CarControllers
 
                 _distance = Vector3.Distance(gameObject.transform.position, _parkingBoxPosition);
 
+                if (_checkParking != null)
+                {
+                    StopCoroutine(_checkParking);
+                }
                 _checkParking = UpdateDist();
 
                 StartCoroutine(_checkParking);

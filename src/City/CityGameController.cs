@@ -45,8 +45,8 @@ namespace City
 
             GetLevel( level );
 
-            // A new component is added on every call, so starting several levels stacks these
-            // components.
+            // The previous level's checker is replaced, so starting several levels keeps one.
+            Destroy(CarObject.GetComponent<CollisionTriggerDetection>());
             CarObject.AddComponent<CollisionTriggerDetection>();
 
 

@@ -19,8 +19,8 @@ namespace City
                 // as the exit.
                 if (CityIndicatorInfo.EnteredJunction) // if exiting junction
                 {
-                    // Special cases for the side values 2 and -1, where the modulo rule below
-                    // would give the wrong signal.
+                    // Special cases for a turn between the side values 2 and -1, where the modulo
+                    // rule below would give the wrong signal, so the rule skips that pair.
                     if(CityIndicatorInfo.EntryValue == -1 && CityIndicatorInfo.IndicatorValue == 1)
                     {
                         if (Value == 2)
@@ -45,7 +45,7 @@ namespace City
                             BasicCarControls.GetInstance().IndicateMistake("m_bad_left_turn");
                         }
                     }
-                    else if ((CityIndicatorInfo.EntryValue - Value)%2 == CityIndicatorInfo.IndicatorValue)
+                    else if ((CityIndicatorInfo.EntryValue - Value)%2 == CityIndicatorInfo.IndicatorValue && Mathf.Abs(CityIndicatorInfo.EntryValue - Value) != 3)
                     {
                         print(CityIndicatorInfo.EntryValue+" - "+Value+" % 2 = " + (CityIndicatorInfo.EntryValue - Value)%2);
                         print("proper indication");

@@ -240,11 +240,11 @@ namespace City
                         // Forces the counter to 19 so the next increment lands on 20 and
                         // CheckSides runs immediately.
                         _i = 19;
+                        // Vehicles on both rays get the hard brake, anything else the slow one.
                         if (leftHit.collider.CompareTag("Vehicle") && rightHit.collider.CompareTag("Vehicle"))
                             StartCoroutine(QuickBrake());
-                        // SlowBrake also runs after QuickBrake, so whichever coroutine resets
-                        // later sets _brakeForce back to 0; the 1 s SlowBrake ends first.
-                        StartCoroutine(SlowBrake());
+                        else
+                            StartCoroutine(SlowBrake());
                         if (Wc[3].rpm < 0)
                         {
                             Wc[0].steerAngle = Wc[1].steerAngle = 0;

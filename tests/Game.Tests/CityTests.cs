@@ -325,6 +325,32 @@ namespace Game.Tests
             Assert.False(s.PanelFailed.activeSelf);
         }
 
+        [Fact]
+        public void ACrashStopsTheParkingCheckOfEveryEntryIntoTheBox()
+        {
+            var s = StartCity();
+            var box = s.Box.GetComponent<Collider>();
+            Player.Trigger(s.Car, box);
+            Player.Trigger(s.Car, box);   // out of the slot and in again
+            var wall = Make<BoxCollider>("Wall");
+            for (int i = 0; i < 3; i++) Player.Collide(s.Car, new Collision(wall, new Vector3(2, 0, 0)));
+            Assert.True(s.PanelFailed.activeSelf);
+
+            s.Car.transform.position = new Vector3(50, 1, 30);
+            Player.RunSeconds(3);
+            Assert.False(s.PanelCompleted.activeSelf);
+        }
+
+        [Fact]
+        public void StartingTheParkingLevelAgainKeepsOneDamageCheck()
+        {
+            var s = StartCity();
+            CityGameController.GetInstance().StartParkingLevel("lev_b12");
+            Player.Frame();
+            Player.Collide(s.Car, new Collision(Make<BoxCollider>("Wall"), new Vector3(2, 0, 0)));
+            Assert.Equal(1, s.Effects.OneShots.Count(c => c == s.CarHit));
+        }
+
         // ---- junctions -------------------------------------------------------------------------------
 
         [Theory]
@@ -334,6 +360,8 @@ namespace Game.Tests
         [InlineData("lev_a", 2, 1, -1, "m_bad_left_turn")]    // bike: left blinker but not turned left
         [InlineData("lev_a", 0, 1, -1, null)]                 // bike: left turn, left blinker
         [InlineData("lev_b", 0, 2, 1, "m_bad_turn")]          // straight on with the right blinker on
+        [InlineData("lev_b", -1, 2, -1, "m_bad_turn")]        // right turn from side -1, left blinker
+        [InlineData("lev_a", 2, -1, 1, "m_bad_turn")]         // bike: left turn from side 2, right blinker
         public void JunctionChecksTheIndicatorAgainstTheWayTaken(string vehicle, int entry, int exit, int indicator, string mistake)
         {
             var s = StartCity();
