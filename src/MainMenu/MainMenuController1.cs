@@ -84,15 +84,17 @@ namespace MainMenu
             BackgroundJobs.SoundController.GetInstance().GameSoundSource.Stop();
         }
 
-        void FixedUpdate()
+        void Update()
         {
-            // GetKeyDown is polled inside FixedUpdate, so a press can be missed or seen twice
-            // depending on the physics step rate.
+            // GetKeyDown is true for one rendered frame, so it is polled here, not per physics step.
             if (Input.GetKeyDown(KeyCode.Escape))
             {
                 EscapePressed();
             }
+        }
 
+        void FixedUpdate()
+        {
             // The "Downloading" flag is shared through PlayerPrefs; while it is 1 the sync icon
             // spins 5 degrees per physics step.
             if (PlayerPrefs.GetInt("Downloading", 0) == 1)
@@ -244,9 +246,8 @@ namespace MainMenu
             Common.Loc.SetTextMedium(FeedbackNotNowText, "menu_feedback_later");
             Common.Loc.SetTextMedium(FeedbackDetailText, "menu_feedback_detail");
 
-            // Note the pairing as written: "n" gets FlagInImg and any other value, Hindi included,
-            // gets FlagNpImg.
-            LanguageToggleButton.GetComponent<Image>().sprite = lang == "e" ? FlagEnImg : lang == "n" ? FlagInImg : FlagNpImg;
+            // Nepali shows the Nepal flag and any other value, Hindi included, the India flag.
+            LanguageToggleButton.GetComponent<Image>().sprite = lang == "e" ? FlagEnImg : lang == "n" ? FlagNpImg : FlagInImg;
             VehicleSelectionController.GetInstance().UpdateText();
         }
 

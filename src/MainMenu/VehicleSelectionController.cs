@@ -200,8 +200,8 @@ public class VehicleSelectionController : MonoBehaviour
     void ScrollForward()
     {
         // Speed 15 is much faster than the 2.5 used for the intro glide, so a button press snaps
-        // quickly. Forward and backward coroutines can run at the same time and pull against each
-        // other.
+        // quickly. A scroll still running is stopped first, so two never pull against each other.
+        StopAllCoroutines();
         StartCoroutine(ScrollVehiclesForward(15));
     }
 
@@ -211,6 +211,7 @@ public class VehicleSelectionController : MonoBehaviour
 
     void ScrollBackward()
     {
+        StopAllCoroutines();
         StartCoroutine(ScrollVehiclesBackward(15));
     }
 

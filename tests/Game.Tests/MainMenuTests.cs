@@ -29,7 +29,7 @@ namespace Game.Tests
             LocalAds.LocalAdDisplayed = false;
         }
 
-        public override void Dispose() { _server?.Dispose(); base.Dispose(); }
+        public override void Dispose() { _server?.Dispose(); Player.FrameTime = 0.02f; base.Dispose(); }
 
         /// <summary>Online with the game's host served locally (every file 404 unless put), or offline.</summary>
         LocalServer Online()
@@ -163,8 +163,8 @@ namespace Game.Tests
 
         [Theory]
         [InlineData("Eng", "e", "Choose your language", "FlagEnImg")]
-        [InlineData("Nep", "n", "cfˆgf] efiff 5fGg'xf];\\", "FlagInImg")]
-        [InlineData("Hin", "h", "ckgL efiff r'g]+", "FlagNpImg")]
+        [InlineData("Nep", "n", "cfˆgf] efiff 5fGg'xf];\\", "FlagNpImg")]
+        [InlineData("Hin", "h", "ckgL efiff r'g]+", "FlagInImg")]
         public void FirstRunDialogSavesTheChosenLanguageAndRedrawsTheMenu(string button, string lang, string message, string flag)
         {
             Online();
@@ -507,10 +507,14 @@ namespace Game.Tests
             Assert.Equal(new[] { "popUp", "select", "select", "select" }, Sounds());
         }
 
-        [Fact]
-        public void EscapeClosesOverlaysInOrderThenTogglesTheExitDialogWhoseExitQuits()
+        [Theory]
+        [InlineData(0.02f)]
+        [InlineData(0.01f)]
+        [InlineData(0.05f)]
+        public void EscapeClosesOverlaysInOrderThenTogglesTheExitDialogWhoseExitQuits(float frame)
         {
             Menu(true);
+            Player.FrameTime = frame;
             Ads.InstallCard.SetActive(true);
             Main.UpdatePanel.SetActive(true);
             Main.InfoPanel.SetActive(true);
