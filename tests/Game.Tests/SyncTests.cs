@@ -263,7 +263,7 @@ namespace Game.Tests
             Player.RunSeconds(0.2f);
             Assert.True(card.activeSelf);
             install.Click();
-            Assert.Equal(new[] { Const.RemoteAppLink }, Application.OpenedUrls);
+            Assert.Equal(new[] { Link }, Application.OpenedUrls);
             close.Click();
             Assert.False(card.activeSelf);
 
