@@ -68,13 +68,16 @@ namespace Cameras
             PlayerPrefs.SetInt("CamIndex", Index);
         }
         
-        void FixedUpdate()
+        void Update()
         {
             if (Input.GetKeyDown(KeyCode.Alpha0))
             {
                 Settings.PrintLog(OurCamera.cullingMask.ToString());
             }
+        }
 
+        void FixedUpdate()
+        {
             if (_revolve)
             {
                 // The orbit height is pinned to the first anchor and the method returns early, so

@@ -121,10 +121,9 @@ namespace City
                 }
                 _brakeForce = 0;
             }
-            // Runs after the branch, so the doubled torque set above is always overwritten by
-            // _motorForce in the same call.
+            // Runs after the branch and keeps the doubled torque set above when far and slow.
             var frontWheel = Wc[0];
-            var motorTorque = _motorForce;
+            var motorTorque = _distance > 5f && Wc[0].rpm < 100 ? _motorForce * 2 : _motorForce;
             Wc[1].motorTorque = motorTorque;
             frontWheel.motorTorque = motorTorque;
             var frontLeftWheel = Wc[0];

@@ -421,7 +421,7 @@ namespace Game.Tests
         }
 
         [Theory]
-        [InlineData(30f, 50f, 350f, 0f)]     // far from its way point and slow: drives on
+        [InlineData(30f, 50f, 700f, 0f)]     // far from its way point and slow: drives on with twice the torque
         [InlineData(3f, 150f, 350f, 87.5f)]  // close to it and fast: brakes with a quarter of the torque
         [InlineData(30f, 0f, -130f, 0f)]     // standing still: backs off to get going
         public void OpponentDrivesTowardItsWayPoint(float distance, float rpm, float torque, float brake)
