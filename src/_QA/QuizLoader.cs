@@ -217,11 +217,11 @@ namespace _QA
             var dangerSignFiles = Resources.Load<TextAsset>("TrafficSigns/danger-files");
             var infoSignFiles = Resources.Load<TextAsset>("TrafficSigns/info-files");
 
-            // Each line is tab-separated: sprite name, Nepali name, English name. A trailing
-            // newline yields an empty last entry.
-            string[] alertNames = alertSignFiles.text.Split('\n');
-            string[] dangerNames = dangerSignFiles.text.Split('\n');
-            string[] infoNames = infoSignFiles.text.Split('\n');
+            // Each line is tab-separated: sprite name, Nepali name, English name. Empty entries,
+            // such as the one after a trailing newline, are dropped.
+            string[] alertNames = alertSignFiles.text.Split('\n', StringSplitOptions.RemoveEmptyEntries);
+            string[] dangerNames = dangerSignFiles.text.Split('\n', StringSplitOptions.RemoveEmptyEntries);
+            string[] infoNames = infoSignFiles.text.Split('\n', StringSplitOptions.RemoveEmptyEntries);
 
             var signNames = new List<string>();
             foreach (var s in alertNames)

@@ -147,7 +147,7 @@ namespace _QA
                 type == Type.Danger ? "TrafficSigns/danger" : "TrafficSigns/info";
 
             var txt = Resources.Load<TextAsset>(path + "-files");
-            string[] iSigns = txt.text.Split('\n');
+            string[] iSigns = txt.text.Split('\n', StringSplitOptions.RemoveEmptyEntries);
 
             // The font in use decides the language: the Nepali font picks the second field,
             // otherwise the third.

@@ -277,6 +277,26 @@ public class WrittenTestTests : Host
     }
 
     [Fact]
+    public void SignListsEndingInANewLineStillLoadTheRound()
+    {
+        var root = Resources.Root;
+        Resources.Root = Path.Combine(DataDir, "Resources");
+        try
+        {
+            foreach (var f in Directory.GetFiles(root, "*", SearchOption.AllDirectories))
+            {
+                var to = Path.Combine(Resources.Root, Path.GetRelativePath(root, f));
+                Directory.CreateDirectory(Path.GetDirectoryName(to));
+                File.WriteAllText(to, File.ReadAllText(f) + (f.Contains("-files") ? "\n" : ""));
+            }
+            var z = StartQuiz("e");
+            Assert.Null(Player.LastException);
+            Assert.Equal("1/20", z.Count);
+        }
+        finally { Resources.Root = root; }
+    }
+
+    [Fact]
     public void ShortQuestionLinesAreSkippedAndAMissingAnswerNumberMeansOptionA()
     {
         var z = StartQuiz("e", "Broken line\tonly two\nNo answer\tA1\tB1\tC1\tD1");
