@@ -36,7 +36,7 @@ namespace UnityEngine
         {
             foreach (var go in Objects.ToArray()) go.DestroyNow();
             Objects.Clear(); Scenes.Clear(); Routines.Clear(); Timers.Clear(); AsyncLoads.Clear();
-            _pendingLoad = null; _deferred = null; _fixedAccumulator = 0;
+            _pendingLoad = null; _deferred = null; _fixedAccumulator = 0; FrameTime = 0.02f;
             ActiveScene = new Scene("", -1);
             Time.ResetClock();
             Input.Reset();

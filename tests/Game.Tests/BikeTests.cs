@@ -296,14 +296,11 @@ namespace Game.Tests
             Assert.Equal(0f, s.RearWheel.motorTorque);
             // Rendered frames twice as fast as physics steps: every press and release is still seen.
             Player.FrameTime = 0.01f;
-            try
-            {
-                Input.Press(KeyCode.UpArrow); Player.Frame();
-                Assert.True(AcceleratorBrakeController.AccPressed);
-                Input.Release(KeyCode.UpArrow); Player.Frame();
-                Assert.False(AcceleratorBrakeController.AccPressed);
-            }
-            finally { Player.FrameTime = 0.02f; }
+            Input.Press(KeyCode.UpArrow); Player.Frame();
+            Assert.True(AcceleratorBrakeController.AccPressed);
+            Input.Release(KeyCode.UpArrow); Player.Frame();
+            Assert.False(AcceleratorBrakeController.AccPressed);
+            Player.FrameTime = 0.02f;
 
             Input.Press(KeyCode.Space);
             Player.Frame();

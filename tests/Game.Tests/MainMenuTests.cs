@@ -29,7 +29,7 @@ namespace Game.Tests
             LocalAds.LocalAdDisplayed = false;
         }
 
-        public override void Dispose() { _server?.Dispose(); Player.FrameTime = 0.02f; base.Dispose(); }
+        public override void Dispose() { _server?.Dispose(); base.Dispose(); }
 
         /// <summary>Online with the game's host served locally (every file 404 unless put), or offline.</summary>
         LocalServer Online()

@@ -369,7 +369,6 @@ public class WrittenTestTests : Host
 
         Player.FrameTime = 0.01f; // a press on a frame without a fixed step
         Escape();
-        Player.FrameTime = 0.02f;
         Assert.Equal("Menu-Main", SceneManager.GetActiveScene().name);
     }
 
