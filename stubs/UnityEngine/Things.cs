@@ -136,7 +136,7 @@ namespace UnityEngine
         /// <summary>Reads the size of a PNG image; data that is not a PNG leaves the texture as it was and gives false.</summary>
         public bool LoadImage(byte[] data)
         {
-            if (data == null || data.Length < 24 || data[0] != 0x89 || data[1] != (byte)'P' || data[2] != (byte)'N' || data[3] != (byte)'G')
+            if (data == null || data.Length < 24 || data[0] != 0x89 || data[1] != 'P' || data[2] != 'N' || data[3] != 'G')
                 return false;
             width = (data[16] << 24) | (data[17] << 16) | (data[18] << 8) | data[19];
             height = (data[20] << 24) | (data[21] << 16) | (data[22] << 8) | data[23];
@@ -254,7 +254,7 @@ namespace UnityEngine
             System.IO.File.WriteAllBytes(System.IO.Path.IsPathRooted(path) ? path : System.IO.Path.Combine(Application.persistentDataPath, path),
                 Png.Blank(Screen.width, Screen.height));
 
-        public static Texture2D CaptureScreenshotAsTexture() { var t = new Texture2D(Screen.width, Screen.height); return t; }
+        public static Texture2D CaptureScreenshotAsTexture() => new Texture2D(Screen.width, Screen.height);
     }
 
     /// <summary>Writes a blank (white) PNG image of a given size.</summary>
