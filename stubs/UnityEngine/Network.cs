@@ -98,15 +98,15 @@ namespace UnityEngine
             get
             {
                 var ms = new MemoryStream();
-                void W(string s) { var b = Encoding.UTF8.GetBytes(s); ms.Write(b, 0, b.Length); }
+                void Write(string s) { var b = Encoding.UTF8.GetBytes(s); ms.Write(b, 0, b.Length); }
                 foreach (var f in _fields)
                 {
-                    W("--" + Boundary + "\r\nContent-Disposition: form-data; name=\"" + f.Name + "\"" +
+                    Write("--" + Boundary + "\r\nContent-Disposition: form-data; name=\"" + f.Name + "\"" +
                       (f.File != null ? "; filename=\"" + f.File + "\"\r\nContent-Type: " + f.Mime : "") + "\r\n\r\n");
                     ms.Write(f.Data, 0, f.Data.Length);
-                    W("\r\n");
+                    Write("\r\n");
                 }
-                W("--" + Boundary + "--\r\n");
+                Write("--" + Boundary + "--\r\n");
                 return ms.ToArray();
             }
         }

@@ -272,12 +272,12 @@ namespace UnityEngine
             var ms = new System.IO.MemoryStream();
             ms.Write(new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A }, 0, 8);
             var ihdr = new byte[13];
-            Be(ihdr, 0, width); Be(ihdr, 4, height); ihdr[8] = 8; ihdr[9] = 2;
+            WriteBigEndian(ihdr, 0, width); WriteBigEndian(ihdr, 4, height); ihdr[8] = 8; ihdr[9] = 2;
             Chunk(ms, "IHDR", ihdr); Chunk(ms, "IDAT", z.ToArray()); Chunk(ms, "IEND", Array.Empty<byte>());
             return ms.ToArray();
         }
 
-        static void Be(byte[] b, int o, int v) { b[o] = (byte)(v >> 24); b[o + 1] = (byte)(v >> 16); b[o + 2] = (byte)(v >> 8); b[o + 3] = (byte)v; }
+        static void WriteBigEndian(byte[] b, int o, int v) { b[o] = (byte)(v >> 24); b[o + 1] = (byte)(v >> 16); b[o + 2] = (byte)(v >> 8); b[o + 3] = (byte)v; }
 
         static uint Crc(byte[] data)
         {
@@ -292,11 +292,11 @@ namespace UnityEngine
 
         static void Chunk(System.IO.Stream s, string type, byte[] data)
         {
-            var len = new byte[4]; Be(len, 0, data.Length); s.Write(len, 0, 4);
+            var len = new byte[4]; WriteBigEndian(len, 0, data.Length); s.Write(len, 0, 4);
             var td = new byte[4 + data.Length];
             System.Text.Encoding.ASCII.GetBytes(type).CopyTo(td, 0); data.CopyTo(td, 4);
             s.Write(td, 0, td.Length);
-            var crc = new byte[4]; Be(crc, 0, (int)Crc(td)); s.Write(crc, 0, 4);
+            var crc = new byte[4]; WriteBigEndian(crc, 0, (int)Crc(td)); s.Write(crc, 0, 4);
         }
     }
 }
