@@ -41,7 +41,7 @@ namespace BikeScooterControllers
         [SerializeField]
         public Transform SportyGirl;
 
-        Transform _ass;
+        Transform _hips;
 
         Transform _leftLeg1;
         Transform _leftLeg2;
@@ -78,7 +78,7 @@ namespace BikeScooterControllers
 
         Transform _cowBoy1;
 
-        Transform BAss;
+        Transform BHips;
 
         Transform BLeftLeg1;
         Transform BLeftLeg2;
@@ -408,17 +408,17 @@ namespace BikeScooterControllers
         /// </summary>
         void InitializeCharacters()
         {
-            _ass = SportyGirl.transform.GetChild(1);
+            _hips = SportyGirl.transform.GetChild(1);
 
-            _leftLeg1 = _ass.transform.GetChild(0);
+            _leftLeg1 = _hips.transform.GetChild(0);
             _leftLeg2 = _leftLeg1.transform.GetChild(0);
             _leftLeg3 = _leftLeg2.transform.GetChild(0);
 
-            _rightLeg1 = _ass.transform.GetChild(1);
+            _rightLeg1 = _hips.transform.GetChild(1);
             _rightLeg2 = _rightLeg1.transform.GetChild(0);
             _rightLeg3 = _rightLeg2.transform.GetChild(0);
 
-            _spine1 = _ass.transform.GetChild(2);
+            _spine1 = _hips.transform.GetChild(2);
             _spine2 = _spine1.transform.GetChild(0);
             _spine3 = _spine2.transform.GetChild(0);
 
@@ -436,17 +436,17 @@ namespace BikeScooterControllers
             _head = _neck.transform.GetChild(0);
 
             _cowBoy1 = CowBoy.transform.GetChild(0);
-            BAss	 = _cowBoy1.transform.GetChild(1);
+            BHips	 = _cowBoy1.transform.GetChild(1);
 
-            BLeftLeg1 = BAss.transform.GetChild(0);
+            BLeftLeg1 = BHips.transform.GetChild(0);
             BLeftLeg2 = BLeftLeg1.transform.GetChild(0);
             BLeftLeg3 = BLeftLeg2.transform.GetChild(0);
 
-            BRightLeg1 = BAss.transform.GetChild(1);
+            BRightLeg1 = BHips.transform.GetChild(1);
             BRightLeg2 = BRightLeg1.transform.GetChild(0);
             BRightLeg3 = BRightLeg2.transform.GetChild(0);
 
-            BSpine1 = BAss.transform.GetChild(2);
+            BSpine1 = BHips.transform.GetChild(2);
             BSpine2 = BSpine1.transform.GetChild(0);
             BSpine3 = BSpine2.transform.GetChild(0);
 

@@ -32,12 +32,12 @@ namespace BikeScooterControllers
 
         // ---------------
         public Transform SportyGirl;
-        private Transform _ass, _leftLeg1, _leftLeg2, _leftLeg3, _rightLeg1, _rightLeg2, _rightLeg3, _spine1, _spine2, _spine3, _leftCollarBone, _leftArm1, _leftArm2, _leftArm3,
+        private Transform _hips, _leftLeg1, _leftLeg2, _leftLeg3, _rightLeg1, _rightLeg2, _rightLeg3, _spine1, _spine2, _spine3, _leftCollarBone, _leftArm1, _leftArm2, _leftArm3,
             _rightCollarBone, _rightArm1, _rightArm2, _rightArm3, _neck, _head;
 
 
         public Transform CowBoy;
-        private Transform CowBoy1, _bAss, _bLeftLeg1, _bLeftLeg2, _bLeftLeg3, _bRightLeg1, _bRightLeg2, _bRightLeg3, _bSpine1, _bSpine2, _bSpine3, _bLeftCollarBone, _bLeftArm1, _bLeftArm2, _bLeftArm3,
+        private Transform CowBoy1, _bHips, _bLeftLeg1, _bLeftLeg2, _bLeftLeg3, _bRightLeg1, _bRightLeg2, _bRightLeg3, _bSpine1, _bSpine2, _bSpine3, _bLeftCollarBone, _bLeftArm1, _bLeftArm2, _bLeftArm3,
             _bRightCollarBone, _bRightArm1, _bRightArm2, _bRightArm3, _bNeck, _bHead;
         // ---------------
 
@@ -326,16 +326,16 @@ namespace BikeScooterControllers
         private void InitializeCharacters()
         {
             // SportyGirl — привязка костей
-            _ass = SportyGirl.transform.GetChild(1);
+            _hips = SportyGirl.transform.GetChild(1);
             // Child 1 of the rig root is the hip bone. Its children 0, 1 and 2 are the left leg,
             // the right leg and the spine.
-            _leftLeg1 = _ass.transform.GetChild(0);
+            _leftLeg1 = _hips.transform.GetChild(0);
             _leftLeg2 = _leftLeg1.transform.GetChild(0);
             _leftLeg3 = _leftLeg2.transform.GetChild(0);
-            _rightLeg1 = _ass.transform.GetChild(1);
+            _rightLeg1 = _hips.transform.GetChild(1);
             _rightLeg2 = _rightLeg1.transform.GetChild(0);
             _rightLeg3 = _rightLeg2.transform.GetChild(0);
-            _spine1 = _ass.transform.GetChild(2);
+            _spine1 = _hips.transform.GetChild(2);
             _spine2 = _spine1.transform.GetChild(0);
             _spine3 = _spine2.transform.GetChild(0);
             _leftCollarBone = _spine3.transform.GetChild(0);
@@ -353,14 +353,14 @@ namespace BikeScooterControllers
             CowBoy1 = CowBoy.transform.GetChild(0);
             // The CowBoy rig has one extra wrapper level at child 0, so its hip is one level
             // deeper than SportyGirl's.
-            _bAss = CowBoy1.transform.GetChild(1);
-            _bLeftLeg1 = _bAss.transform.GetChild(0);
+            _bHips = CowBoy1.transform.GetChild(1);
+            _bLeftLeg1 = _bHips.transform.GetChild(0);
             _bLeftLeg2 = _bLeftLeg1.transform.GetChild(0);
             _bLeftLeg3 = _bLeftLeg2.transform.GetChild(0);
-            _bRightLeg1 = _bAss.transform.GetChild(1);
+            _bRightLeg1 = _bHips.transform.GetChild(1);
             _bRightLeg2 = _bRightLeg1.transform.GetChild(0);
             _bRightLeg3 = _bRightLeg2.transform.GetChild(0);
-            _bSpine1 = _bAss.transform.GetChild(2);
+            _bSpine1 = _bHips.transform.GetChild(2);
             _bSpine2 = _bSpine1.transform.GetChild(0);
             _bSpine3 = _bSpine2.transform.GetChild(0);
             _bLeftCollarBone = _bSpine3.transform.GetChild(0);
