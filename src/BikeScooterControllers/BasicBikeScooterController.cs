@@ -467,7 +467,7 @@ namespace BikeScooterControllers
             InstructionController.GetInstance().HideHint();
             InstructionController.GetInstance().Hide();
             _legsSupport = true;
-            BackgroundJobs.SoundController.GetInstance().PlayOnce(2);
+            BackgroundJobs.SoundController.GetInstance().PlayOnce(BackgroundJobs.SoundController.SOUND_WHISTLE);
             GameStateController.Mistake++;
             gameObject.GetComponent<Rigidbody>().isKinematic = true;
             GameStates.GameStateController.GetInstance().ShowLevelFailWindow(errMsg, gameObject);

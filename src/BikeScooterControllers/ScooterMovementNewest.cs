@@ -231,7 +231,7 @@ namespace BikeScooterControllers
         void Start()
         {
             // Starts the looping engine sound. Its pitch is then driven from FixedUpdate.
-            BackgroundJobs.SoundController.GetInstance().PlayContinuous(8);
+            BackgroundJobs.SoundController.GetInstance().PlayContinuous(BackgroundJobs.SoundController.SOUND_SCOOTER_ENGINE);
             // Only one rider is shown. The hidden rig is still bound and posed below, so both
             // hierarchies must exist even when inactive.
             var male = Common.Settings.IsMale();
