@@ -141,7 +141,7 @@ namespace BikeScooterControllers
             // Stopping is allowed near a traffic light unless CurrentLight is 2, and this runs
             // after the stop check only for later frames.
             if (TrafficLights.TrafficLightController.GetInstance().IsNear(gameObject) &&
-                TrafficLights.TrafficLightController.CurrentLight != 2)
+                TrafficLights.TrafficLightController.CurrentLight != TrafficLights.TrafficLightController.Green)
             {
                 _legsSupport = true;
             }
@@ -404,12 +404,12 @@ namespace BikeScooterControllers
             {
                 // Crossing on light 1 is always a mistake; on light 3 it is one only when more
                 // than 5 from the crossing's centre when the trigger is entered.
-                if (TrafficLights.TrafficLightController.CurrentLight == 1)
+                if (TrafficLights.TrafficLightController.CurrentLight == TrafficLights.TrafficLightController.Red)
                 {
                     IndicateMistake("m_traffic_light_run");
                 }
 
-                if (TrafficLights.TrafficLightController.CurrentLight == 3 &&
+                if (TrafficLights.TrafficLightController.CurrentLight == TrafficLights.TrafficLightController.Yellow &&
                     Vector3.Distance(c.transform.position, gameObject.transform.position) > 5)
                 {
                     IndicateMistake("m_traffic_light_run");
