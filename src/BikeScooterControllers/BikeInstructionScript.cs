@@ -1,4 +1,5 @@
 using System.Collections;
+using GameStates;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -81,7 +82,7 @@ namespace BikeScooterControllers
             // pressed.
             while (wcfront.rpm < 5)
             {
-                _ui.ShowHintUpDownOn(RightGripImage.gameObject, 0, 2, 0, 0);
+                _ui.ShowHintUpDownOn(RightGripImage.gameObject, InstructionController.FromTop, InstructionController.OnCenter, 0, 0);
                 yield return new WaitForSeconds(1f);
             }
             _ui.HideHint();
@@ -94,7 +95,7 @@ namespace BikeScooterControllers
                 // A steer angle of 10 degrees either way counts as having steered.
                 while (Mathf.Abs(wcfront.steerAngle) < 10)
                 {
-                    _ui.ShowHintSideWiseOn(HandleTouchArea.gameObject, 0, 2, 0, 0);
+                    _ui.ShowHintSideWiseOn(HandleTouchArea.gameObject, InstructionController.FromTop, InstructionController.OnCenter, 0, 0);
                     yield return new WaitForSeconds(1f);
                 }
 
@@ -117,7 +118,7 @@ namespace BikeScooterControllers
             _ui.SetText("drag_indicator");
             while (BlinkerController.CurrentDirection == BlinkerController.None)
             {
-                _ui.ShowHintSideWiseOn(IndicatorImage.gameObject, 1, 2, 0, 20);
+                _ui.ShowHintSideWiseOn(IndicatorImage.gameObject, InstructionController.FromBottom, InstructionController.OnCenter, 0, 20);
                 yield return new WaitForSeconds(1f);
             }
             
@@ -130,7 +131,7 @@ namespace BikeScooterControllers
             // The indicator must be switched back off before the next step.
             while (BlinkerController.CurrentDirection != BlinkerController.None)
             {
-                _ui.ShowHintUpDownOn(IndicatorImage.gameObject, 0, 2, 0, 0);
+                _ui.ShowHintUpDownOn(IndicatorImage.gameObject, InstructionController.FromTop, InstructionController.OnCenter, 0, 0);
                 yield return new WaitForSeconds(1f);
             }
 
@@ -141,7 +142,7 @@ namespace BikeScooterControllers
             // The brake step ends once the front wheel rpm drops to 0.5 or below.
             while (wcfront.rpm > 0.5f)
             {
-                _ui.ShowHintUpDownOn(LeftGripImage.gameObject, 0, 2, 0, 0);
+                _ui.ShowHintUpDownOn(LeftGripImage.gameObject, InstructionController.FromTop, InstructionController.OnCenter, 0, 0);
                 yield return new WaitForSeconds(1f);
             }
 
@@ -152,7 +153,7 @@ namespace BikeScooterControllers
             int lastCamIndex = Cameras.CameraFollow.Index;
             _ui.SetText("tap_camera");
             GameStates.InstructionController.GetInstance()
-                .ShowHintUpDownOn(CamImage.gameObject, 2, 2, 0, 0);
+                .ShowHintUpDownOn(CamImage.gameObject, InstructionController.FromLeft, InstructionController.OnCenter, 0, 0);
             
             // Completes when the camera index differs from the one read before the hint, whichever
             // camera is chosen.
