@@ -40,8 +40,7 @@ namespace Cameras
             _instance = this;
             // Restores the last saved view; SetCamera wraps an index that is out of range back to
             // 0.
-            int index = PlayerPrefs.GetInt("CamIndex", 0);
-            SetCamera(index);
+            SetCamera(PlayerPrefs.GetInt("CamIndex", 0));
         }
 
         public void Revolve(bool revolve)
