@@ -73,23 +73,23 @@ namespace BikeScooterControllers
             SteerAngle = H * 15.0f;
         }
         
-        public void HandleAreaTouch(BaseEventData bed)
+        public void HandleAreaTouch(BaseEventData eventData)
         {
             _handleAreaActive = true;
-            _startPos = ((PointerEventData)bed).position;
+            _startPos = ((PointerEventData)eventData).position;
         }
         
-        public void HandleAreaDrag(BaseEventData bed)
+        public void HandleAreaDrag(BaseEventData eventData)
         {
             _handleAreaDragged = true;
-            Vector2 curPos = ((PointerEventData)bed).position; // mouse position
+            Vector2 curPos = ((PointerEventData)eventData).position; // mouse position
             // A quarter degree per pixel of horizontal travel from the press point; dragging 140
             // pixels right gives 35, the clamp limit.
             _handleAngle = ( _startPos.x - curPos.x ) * -0.25f;
             _handleAngle = Mathf.Clamp(_handleAngle, -35f, 35f);
         }
         
-        public void HandleAreaRelease(BaseEventData bed)
+        public void HandleAreaRelease(BaseEventData eventData)
         {
             _handleAreaActive = false;
             _handleAreaDragged = false;
