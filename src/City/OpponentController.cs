@@ -42,7 +42,7 @@ namespace City
         /// Frame counter cycling 0..41; obstacle rays count only when it is a multiple of 10, side
         /// checks only on multiples of 20.
         /// </summary>
-        private int _i = 1;
+        private int _frameCounter = 1;
         private void Start()
         {
             _rb = gameObject.GetComponent<Rigidbody>();
@@ -50,7 +50,7 @@ namespace City
 
             // Random start phase so cars spawned together do not all cast rays on the same physics
             // step.
-            _i = Random.Range(1, 20);
+            _frameCounter = Random.Range(1, 20);
             QuickStart();
         }
 
@@ -62,7 +62,7 @@ namespace City
             UpdateTyreMovement();
             CheckRayHit();
             CheckSides();
-            IncrementInt();
+            IncrementFrameCounter();
         }
 
         private void UpdateTyreMovement()
@@ -75,11 +75,11 @@ namespace City
             }
         }
 
-        private void IncrementInt()
+        private void IncrementFrameCounter()
         {
-            // Wraps after 41, so a full cycle is 42 steps; setting _i to 19 elsewhere makes the
-            // next step 20, which triggers a side check.
-            _i = _i > 40 ? 0 : _i + 1;
+            // Wraps after 41, so a full cycle is 42 steps; setting _frameCounter to 19 elsewhere
+            // makes the next step 20, which triggers a side check.
+            _frameCounter = _frameCounter > 40 ? 0 : _frameCounter + 1;
         }
 
 
@@ -219,10 +219,10 @@ namespace City
       
             // A hit outside a tenth-step frame is discarded, so avoidance reacts only every tenth
             // physics step.
-            var isLeftHit = Physics.Raycast(leftPos, leftDir, out var leftHit, _rayLength) && _i % 10 == 0;
-            var isRightHit = Physics.Raycast(rightPos, rightDir, out var rightHit, _rayLength) && _i % 10 == 0;
+            var isLeftHit = Physics.Raycast(leftPos, leftDir, out var leftHit, _rayLength) && _frameCounter % 10 == 0;
+            var isRightHit = Physics.Raycast(rightPos, rightDir, out var rightHit, _rayLength) && _frameCounter % 10 == 0;
 
-            if (_i % 10 == 0)
+            if (_frameCounter % 10 == 0)
             {
                 Debug.DrawRay(leftPos, leftDir * _rayLength, Color.blue);
                 Debug.DrawRay(rightPos, rightDir * _rayLength, Color.red);
@@ -238,7 +238,7 @@ namespace City
                     {
                         // Forces the counter to 19 so the next increment lands on 20 and
                         // CheckSides runs immediately.
-                        _i = 19;
+                        _frameCounter = 19;
                         // Vehicles on both rays get the hard brake, anything else the slow one.
                         if (leftHit.collider.CompareTag("Vehicle") && rightHit.collider.CompareTag("Vehicle"))
                             StartCoroutine(QuickBrake());
@@ -258,7 +258,7 @@ namespace City
                 Debug.DrawRay(leftPos, leftDir * _rayLength, Color.blue);
                 if (leftHit.collider.CompareTag("Vehicle") || leftHit.collider.CompareTag("OutOfTrack"))
                 {
-                    _i = 19;
+                    _frameCounter = 19;
                     CheckLeftSide();
                     if (Wc[0].rpm > 5)
                     {
@@ -271,7 +271,7 @@ namespace City
                 Debug.DrawRay(rightPos, rightDir * _rayLength, Color.red);
                 if (rightHit.collider.CompareTag("Vehicle") || rightHit.collider.CompareTag("OutOfTrack"))
                 {
-                    _i = 19;
+                    _frameCounter = 19;
                     CheckRightSide();
                     if (Wc[0].rpm > 5)
                     {
@@ -295,7 +295,7 @@ namespace City
 
         private void CheckSides()
         {
-            if (_i % 20 == 0)
+            if (_frameCounter % 20 == 0)
             {
                 CheckLeftSide();
                 CheckRightSide();
@@ -311,7 +311,7 @@ namespace City
             {
                 if (sideRay.collider.CompareTag("Vehicle") || sideRay.collider.CompareTag("OutOfTrack"))
                 {
-                    _i = 19;
+                    _frameCounter = 19;
                     if (Wc[3].rpm > 0)
                     {
                         Wc[0].steerAngle = Wc[1].steerAngle = 25;
@@ -328,7 +328,7 @@ namespace City
             {
                 if (sideRay.collider.CompareTag("Vehicle") || sideRay.collider.CompareTag("OutOfTrack"))
                 {
-                    _i = 19;
+                    _frameCounter = 19;
                     if (Wc[3].rpm > 0)
                     {
                         Wc[0].steerAngle = Wc[1].steerAngle = -25;
