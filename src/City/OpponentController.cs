@@ -88,16 +88,13 @@ namespace City
             // Steering is mirrored when wheel 3 turns backwards, so a reversing car swings its
             // nose toward the target.
             var dir = Wc[3].rpm > 0 ? 1 : -1;
-            var steeringWheel = Wc[0];
             var angle = _steerAngle * dir;
             var tempPos = transform.InverseTransformPoint(_nextPoint.position);
-            var tempMag = transform.InverseTransformPoint(_nextPoint.position);
             // Dividing by the magnitude gives a unit vector; its x is -1..1, e.g. target 3 right
             // and 4 ahead gives x = 0.6, so 40 * 0.6 = 24 degrees.
-            var relativeVector = tempPos / tempMag.magnitude;
+            var relativeVector = tempPos / tempPos.magnitude;
             var newSteer = angle * relativeVector.x;
-            Wc[1].steerAngle = newSteer;
-            steeringWheel.steerAngle = newSteer;
+            Wc[0].steerAngle = Wc[1].steerAngle = newSteer;
         }
 
         private void Accelerate()
@@ -113,23 +110,14 @@ namespace City
             {
                 if (_distance > 5f && Wc[0].rpm < 100)
                 {
-                    var frontWheels = Wc[0];
-                    var torque = _motorForce * 2;
-                    Wc[1].motorTorque = torque;
-                    frontWheels.motorTorque = torque;
+                    Wc[0].motorTorque = Wc[1].motorTorque = _motorForce * 2;
 
                 }
                 _brakeForce = 0;
             }
             // Runs after the branch and keeps the doubled torque set above when far and slow.
-            var frontWheel = Wc[0];
-            var motorTorque = _distance > 5f && Wc[0].rpm < 100 ? _motorForce * 2 : _motorForce;
-            Wc[1].motorTorque = motorTorque;
-            frontWheel.motorTorque = motorTorque;
-            var frontLeftWheel = Wc[0];
-            var brakeTorque = _brakeForce;
-            Wc[1].brakeTorque = brakeTorque;
-            frontLeftWheel.brakeTorque = brakeTorque;
+            Wc[0].motorTorque = Wc[1].motorTorque = _distance > 5f && Wc[0].rpm < 100 ? _motorForce * 2 : _motorForce;
+            Wc[0].brakeTorque = Wc[1].brakeTorque = _brakeForce;
         }
 
 
