@@ -30,12 +30,10 @@ namespace City
         {
             //x1 = Player, x2 = target
             int neg = Player.position.x > Target.position.x ? 1 : 0;
-            // Evaluates to 180.
-            const float c = 180f*180f/180f;
             // Equal x coordinates make this divide by zero. Atan of ±Infinity then gives ±90°, so
             // the pointer still resolves.
-            float l = (Player.position.z - Target.position.z)/(Player.position.x - Target.position.x);
-            _angle = 180f/Mathf.PI* Mathf.Atan(l) + Player.eulerAngles.y + c * neg;
+            float slope = (Player.position.z - Target.position.z)/(Player.position.x - Target.position.x);
+            _angle = Mathf.Rad2Deg * Mathf.Atan(slope) + Player.eulerAngles.y + 180f * neg;
 
             TargetPointerImg.transform.eulerAngles = new Vector3(
                 TargetPointerImg.transform.eulerAngles.x, TargetPointerImg.transform.eulerAngles.y,
