@@ -41,7 +41,7 @@ namespace City
         public void StartParkingLevel(string level)
         {
             CarObject.GetComponent<Rigidbody>().drag = 0.075f;
-            DisableParkigLevels();
+            DisableParkingLevels();
 
             GetLevel( level );
 
@@ -69,7 +69,7 @@ namespace City
             CarstatCanvas.gameObject.SetActive(false);
         }
 
-        private void DisableParkigLevels()
+        private void DisableParkingLevels()
         {
             for (var index = 0; index < ParkingLevels.Length; index++)
             {
