@@ -83,7 +83,7 @@ namespace CarControllers
 
         public void ResetHealth()
         {
-            _carHealth = 100;
+            _carHealth = _maxCarHealth;
             _collisionCount = 0;
             UpdateHealthBar();
 
@@ -130,8 +130,7 @@ namespace CarControllers
             while (TimeLimit > 0)
             {
                 TimeLimit--;
-                float fill = TimeLimit / (float) fullTime;
-                _timerImage.fillAmount = fill;
+                _timerImage.fillAmount = TimeLimit / (float) fullTime;
 
                 // Green from 30 seconds up, yellow from 11 to 29, red at 10 or less.
                 if (TimeLimit < 30)
