@@ -508,12 +508,12 @@ namespace CarControllers
                         Gear.GetInstance().ShowGearRTutorial();
                     }
 
-                    if (c.gameObject.CompareTag("PointLeftIndicator") && !BlinkersController.TurningLeft && !BlinkersController.TurningLeft)
+                    if (c.gameObject.CompareTag("PointLeftIndicator") && !BlinkersController.TurningLeft)
                     {
                         BlinkersController.GetInstance().ShowHintForLeft();
                     }
 
-                    if (c.gameObject.CompareTag("PointRightIndicator") && !BlinkersController.TurningRight && !BlinkersController.TurningRight)
+                    if (c.gameObject.CompareTag("PointRightIndicator") && !BlinkersController.TurningRight)
                     {
                         BlinkersController.GetInstance().ShowHintForRight();
                     }
