@@ -89,11 +89,11 @@ namespace CarControllers
         {
             // Like the steering area, an existing EventTrigger is kept and entries are appended;
             // calling this twice would fire each handler twice.
-            EventTrigger eventTrigger = AccPedal.gameObject.GetComponent<EventTrigger>();
+            EventTrigger eventTrigger = AccPedal.GetComponent<EventTrigger>();
 
             if (eventTrigger == null)
             {
-                eventTrigger = AccPedal.gameObject.AddComponent<EventTrigger>();
+                eventTrigger = AccPedal.AddComponent<EventTrigger>();
             }
 
             if (eventTrigger.triggers == null)
@@ -133,11 +133,11 @@ namespace CarControllers
         
         private void InitializeBrakePedalEvents()
         {
-            EventTrigger eventTrigger = BrakePedal.gameObject.GetComponent<EventTrigger>();
+            EventTrigger eventTrigger = BrakePedal.GetComponent<EventTrigger>();
 
             if (eventTrigger == null)
             {
-                eventTrigger = BrakePedal.gameObject.AddComponent<EventTrigger>();
+                eventTrigger = BrakePedal.AddComponent<EventTrigger>();
             }
 
             if (eventTrigger.triggers == null)

@@ -118,12 +118,12 @@ namespace CarControllers
 
         public void ShowHintForLeft()
         {
-            InstructionController.GetInstance().ShowHintUpDownOn(IndicatorTouchPosition.gameObject, 1, 2);
+            InstructionController.GetInstance().ShowHintUpDownOn(IndicatorTouchPosition, 1, 2);
         }
 
         public void ShowHintForRight()
         {
-            InstructionController.GetInstance().ShowHintUpDownOn(IndicatorTouchPosition.gameObject, 0, 2);
+            InstructionController.GetInstance().ShowHintUpDownOn(IndicatorTouchPosition, 0, 2);
         }
 
         private void InitializeIndicatorEvents()
