@@ -170,7 +170,7 @@ namespace Common
             LoadElementsForLevel();
             MainMenu.PreferencesController.SetQualityLevel();
             GameStates.GameStateController.GetInstance().OnGameStart();
-            BackgroundJobs.SoundController.GetInstance().PlayContinuous(1);
+            BackgroundJobs.SoundController.GetInstance().PlayContinuous(BackgroundJobs.SoundController.SOUND_BG_GAME);
         }
 
         private void LoadElementsForLevel()

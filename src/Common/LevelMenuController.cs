@@ -92,11 +92,11 @@ namespace Common
             }
             BackgroundJobs.AdsController.GetInstance().ShowBanner();
 
-            BackgroundJobs.SoundController.GetInstance().PlayContinuous(9);
+            BackgroundJobs.SoundController.GetInstance().PlayContinuous(BackgroundJobs.SoundController.SOUND_LEVELMENU_BG);
             // Starts the music again if it is still not playing after the first request.
             if (!BackgroundJobs.SoundController.GetInstance().BgMusicSource.isPlaying)
             {
-                BackgroundJobs.SoundController.GetInstance().PlayContinuous(9);
+                BackgroundJobs.SoundController.GetInstance().PlayContinuous(BackgroundJobs.SoundController.SOUND_LEVELMENU_BG);
             }
 
             ScrollToAppropriatePanel();
@@ -130,7 +130,7 @@ namespace Common
             if (ShouldAnimateUnlocked)
             {
                 _animateScale = true;
-                BackgroundJobs.SoundController.GetInstance().PlayOnce(10);
+                BackgroundJobs.SoundController.GetInstance().PlayOnce(BackgroundJobs.SoundController.SOUND_NOTIFICATION);
 
                 while (Mathf.Approximately(_scrollRect.horizontalNormalizedPosition, _newX)) yield return new WaitForSeconds(0.01f);
                 yield return new WaitForSeconds(1f);
@@ -258,7 +258,7 @@ namespace Common
         {
             print(level);
 
-            BackgroundJobs.SoundController.GetInstance().PlayOnce(11);
+            BackgroundJobs.SoundController.GetInstance().PlayOnce(BackgroundJobs.SoundController.SOUND_SELECT);
 
             // Resets time scale in case a paused game left it at zero before the next scene.
             Time.timeScale = 1f;
@@ -273,7 +273,7 @@ namespace Common
 
         void BackToMainMenu ()
         {
-            BackgroundJobs.SoundController.GetInstance().PlayOnce(11);
+            BackgroundJobs.SoundController.GetInstance().PlayOnce(BackgroundJobs.SoundController.SOUND_SELECT);
             SceneManager.LoadScene("Menu-Main");
         }
     }

@@ -31,7 +31,7 @@ namespace Common
         private void ToggleMusic()
         {
             // The click sound is played before the music setting changes.
-            BackgroundJobs.SoundController.GetInstance().PlayOnce(12);
+            BackgroundJobs.SoundController.GetInstance().PlayOnce(BackgroundJobs.SoundController.SOUND_TOGGLE);
             // The old value is cached so the saved preference and SetMusic both get the new state:
             // 1 when music was off and is now on, 0 when it was on and is now off.
             bool _isMusicOnCache = _isMusicOn;
@@ -39,8 +39,8 @@ namespace Common
             PlayerPrefs.SetInt("pref_music", _isMusicOnCache ? 0 : 1);
             SetMusicIcon();
             BackgroundJobs.SoundController.GetInstance().SetMusic(!_isMusicOnCache);
-            // Sound 9 is restarted after the music setting has been applied.
-            BackgroundJobs.SoundController.GetInstance().PlayContinuous(9);
+            // The level-menu music is restarted after the music setting has been applied.
+            BackgroundJobs.SoundController.GetInstance().PlayContinuous(BackgroundJobs.SoundController.SOUND_LEVELMENU_BG);
         }
 
         private void SetMusicIcon()

@@ -37,7 +37,7 @@ namespace Common
             // Plays a confirmation sound only when sound has just been turned on.
             if (!wasSoundOn)
             {
-                SoundController.GetInstance().PlayOnce(12);
+                SoundController.GetInstance().PlayOnce(SoundController.SOUND_TOGGLE);
             }
         }
 
