@@ -16,7 +16,7 @@ namespace Common
         public static readonly Color RingColorBike = new Color(0.96f, 0.26f, 0.21f);
         public static readonly Color RingColorScooter = new Color(1f, 0.6f, 0f);
         public static readonly Color RingColorBus = new Color(0.3f, 0.69f, 0.31f);
-        public static readonly Color TransluscentColor = new Color(1f, 1f, 1f, 0.4f);
+        public static readonly Color TranslucentColor = new Color(1f, 1f, 1f, 0.4f);
 
         public static readonly Color ColorNeutral = new Color(0.13f, 0.59f, 0.95f);
         public static readonly Color ColorWarning = new Color(1f, 0.6f, 0f);

@@ -72,7 +72,7 @@ namespace Common
 
                 if (levelNum > _unlockedLevel)
                 {
-                    thisLevel.color = thisLevelIcon.color = Const.TransluscentColor;
+                    thisLevel.color = thisLevelIcon.color = Const.TranslucentColor;
                 }
                 else
                 {

@@ -93,7 +93,7 @@ namespace Common
         public static Str GetTimerText(int seconds)
         {
             var text = Text["timer_seconds"];
-            return new Str(text.ToEngish().Replace("{0}", seconds.ToString(CultureInfo.InvariantCulture)),
+            return new Str(text.ToEnglish().Replace("{0}", seconds.ToString(CultureInfo.InvariantCulture)),
                 text.ToNepali().Replace("{0}", ToPreetiDigits(seconds)),
                 text.ToHindi().Replace("{0}", ToPreetiDigits(seconds)));
         }

@@ -29,7 +29,7 @@ namespace Common
             return Loc.IsCurrentFontNepali() ? _np : Loc.IsCurrentFontHindi() ? _in : _en;
         }
 
-        public string ToEngish()
+        public string ToEnglish()
         {
             return _en;
         }
@@ -48,7 +48,7 @@ namespace Common
         /// </summary>
         public bool Equals(Str obj)
         {
-            return obj.ToEngish() == _en;
+            return obj.ToEnglish() == _en;
         }
     }
 }

@@ -242,7 +242,7 @@ namespace _QA
 
                 question.QuestionText = Loc.CurrentLang == "n"
                     ? Loc.Text["mcq_what_sign"].ToNepali()
-                    : Loc.Text["mcq_what_sign"].ToEngish();
+                    : Loc.Text["mcq_what_sign"].ToEnglish();
                 question.Sign = s.Split('\t')[0];
 
                 // Random.Range with ints excludes the upper bound, so this is 0 to 3 and

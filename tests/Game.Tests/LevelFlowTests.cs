@@ -118,7 +118,7 @@ namespace Game.Tests
             Assert.Equal(new[] { true, true, true, true, true, false }, Stars(_car, 1));
             Assert.Equal(new[] { true, true, true, false, false, false }, Stars(_car, 5));
             Assert.Equal(new bool[6], Stars(_car, 6));
-            Assert.Equal(Const.TransluscentColor, Level(_car, 6).GetComponent<Image>().color);
+            Assert.Equal(Const.TranslucentColor, Level(_car, 6).GetComponent<Image>().color);
             Assert.Equal(Color.white, Level(_car, 5).GetComponent<Image>().color);
 
             var scroll = _car.GetComponent<ScrollRect>();
