@@ -29,10 +29,9 @@ namespace Common
             });
         }
 
-        bool fbLogingStat()
+        bool IsFbLoggedIn()
         {
-            bool isFbLoggedIn = FB.IsLoggedIn;
-            return isFbLoggedIn;
+            return FB.IsLoggedIn;
         }
         IEnumerator ShareScreenshot()
         {
@@ -44,7 +43,7 @@ namespace Common
                 // Waits indefinitely until login succeeds. A cancelled login leaves this coroutine
                 // suspended.
                 BackgroundJobs.FacebookController.Instance.FBlogin();
-                yield return new WaitUntil(fbLogingStat);
+                yield return new WaitUntil(IsFbLoggedIn);
             }
             
             loadingImage.gameObject.SetActive(true);

@@ -128,10 +128,9 @@ namespace GameStates
             BestTimeText.text = "Best: " + _bestTimeFormatted;
         }
 
-        private static bool FbLogingStat()
+        private static bool IsFbLoggedIn()
         {
-            var stat = FB.IsLoggedIn;
-            return stat;
+            return FB.IsLoggedIn;
         }
 
         private string GetApIlink()
@@ -163,7 +162,7 @@ namespace GameStates
             if (!FB.IsLoggedIn)
             {
                 FacebookController.Instance.FBlogin();
-                yield return new WaitUntil(FbLogingStat);                   
+                yield return new WaitUntil(IsFbLoggedIn);                   
             }
 
             ShareFeed();
