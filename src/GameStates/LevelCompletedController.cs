@@ -133,7 +133,7 @@ namespace GameStates
             return FB.IsLoggedIn;
         }
 
-        private string GetApIlink()
+        private string GetApiLink()
         {
             string vehicle = Settings.GetCurrentVehicle();
             // The vehicle prefix is removed so the link carries only the level part.
@@ -182,7 +182,7 @@ namespace GameStates
         private void ShareFeed()
         {
             FB.FeedShare(
-                   link: new Uri(this.GetApIlink()),
+                   link: new Uri(this.GetApiLink()),
                    mediaSource: string.Empty,
                  linkName: "this is the title for screenshot share",
                  linkCaption: "this is the caption for screenshot",
