@@ -117,11 +117,11 @@ namespace Common
                         _jUrlLongQa = _extractionDirPath + "/zipTest/JsonFiles/LongQA.json";
                         _jUrlMessage = _extractionDirPath + "/zipTest/JsonFiles/messages.json";
 
-                        WWW zipConmection = new WWW(_zipUrl);
-                        yield return zipConmection;
-                        if (zipConmection.isDone)
+                        WWW zipConnection = new WWW(_zipUrl);
+                        yield return zipConnection;
+                        if (zipConnection.isDone)
                         {
-                            byte[] zipBytes = zipConmection.bytes;
+                            byte[] zipBytes = zipConnection.bytes;
                             if (!File.Exists(_targetFilePath))
                             {
                                 if (!Directory.Exists(_targetDirPath))
@@ -157,21 +157,20 @@ namespace Common
                             File.WriteAllText(_path + path, _jstringNoImg);
                             _jData = JsonMapper.ToObject(_jstringNoImg);
 
-                            int _jCategory = _jData["Categories"].Count;
-                            int[] _jQuestionsCount = new int[_jCategory];
-                            for (int i = 0; i < _jCategory; i++)
+                            int categoryCount = _jData["Categories"].Count;
+                            for (int i = 0; i < categoryCount; i++)
                             {
-                                int _jQuestions = _jData["Categories"][i]["questions"].Count;
+                                int questionCount = _jData["Categories"][i]["questions"].Count;
                                 try
                                 {
-                                    string _imageUrl = _jData["Categories"][i]["catImagePath"].ToString();
+                                    string imageUrl = _jData["Categories"][i]["catImagePath"].ToString();
                                     if (!Directory.Exists(_subCategoryImagePath))
                                     {
                                         Directory.CreateDirectory(_subCategoryImagePath);
                                     }
                                     // Image fetches run as separate coroutines and are not awaited
                                     // here; the loop goes on while they download.
-                                    StartCoroutine(FetchImage1(_imageUrl, _subCategoryImagePath));
+                                    StartCoroutine(FetchImage1(imageUrl, _subCategoryImagePath));
                                 }
                                 catch (System.Exception e)
                                 {
@@ -214,19 +213,18 @@ namespace Common
                             File.WriteAllText(_path + path2, _jstringImage);
                             _jData = JsonMapper.ToObject(_jstringImage);
 
-                            int _jCategory = _jData["Categories"].Count;
-                            int[] _jQuestionsCount = new int[_jCategory];
-                            for (int i = 0; i < _jCategory; i++)
+                            int categoryCount = _jData["Categories"].Count;
+                            for (int i = 0; i < categoryCount; i++)
                             {
-                                int _jQuestions = _jData["Categories"][i]["questions"].Count;
+                                int questionCount = _jData["Categories"][i]["questions"].Count;
                                 try
                                 {
-                                    string _imageUrl = _jData["Categories"][i]["catImagePath"].ToString();
+                                    string imageUrl = _jData["Categories"][i]["catImagePath"].ToString();
                                     if (!Directory.Exists(_subCategoryImagePath))
                                     {
                                         Directory.CreateDirectory(_subCategoryImagePath);
                                     }
-                                    StartCoroutine(FetchImage1(_imageUrl, _subCategoryImagePath));
+                                    StartCoroutine(FetchImage1(imageUrl, _subCategoryImagePath));
                                 }
                                 catch (System.Exception e)
                                 {
@@ -236,10 +234,10 @@ namespace Common
 
                                 // One image fetch is started per question; entries without http
                                 // are read from the extracted QuestionImages folder.
-                                for (int j = 0; j < _jQuestions; j++)
+                                for (int j = 0; j < questionCount; j++)
                                 {
-                                    string _imageUrl2 = _jData["Categories"][i]["questions"][j]["ImagePath"].ToString();
-                                    StartCoroutine(FetchImage1(_imageUrl2, _imagePath));
+                                    string questionImageUrl = _jData["Categories"][i]["questions"][j]["ImagePath"].ToString();
+                                    StartCoroutine(FetchImage1(questionImageUrl, _imagePath));
                                 }
                             }
                         }
