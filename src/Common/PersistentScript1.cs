@@ -170,7 +170,7 @@ namespace Common
                                     }
                                     // Image fetches run as separate coroutines and are not awaited
                                     // here; the loop goes on while they download.
-                                    StartCoroutine(FetchImage1(imageUrl, _subCategoryImagePath));
+                                    StartCoroutine(FetchImage(imageUrl, _subCategoryImagePath));
                                 }
                                 catch (System.Exception e)
                                 {
@@ -224,7 +224,7 @@ namespace Common
                                     {
                                         Directory.CreateDirectory(_subCategoryImagePath);
                                     }
-                                    StartCoroutine(FetchImage1(imageUrl, _subCategoryImagePath));
+                                    StartCoroutine(FetchImage(imageUrl, _subCategoryImagePath));
                                 }
                                 catch (System.Exception e)
                                 {
@@ -237,7 +237,7 @@ namespace Common
                                 for (int j = 0; j < questionCount; j++)
                                 {
                                     string questionImageUrl = _jData["Categories"][i]["questions"][j]["ImagePath"].ToString();
-                                    StartCoroutine(FetchImage1(questionImageUrl, _imagePath));
+                                    StartCoroutine(FetchImage(questionImageUrl, _imagePath));
                                 }
                             }
                         }
@@ -309,7 +309,7 @@ namespace Common
         /// known storage prefix and token suffix removed. Other values are read as names relative
         /// to the extracted QuestionImages folder.
         /// </summary>
-        IEnumerator FetchImage1(string ImgLink, string targetPath)
+        IEnumerator FetchImage(string ImgLink, string targetPath)
         {
             string tempName = ImgLink;
             string newName = tempName;
