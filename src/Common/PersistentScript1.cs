@@ -75,14 +75,13 @@ namespace Common
                 PlayerPrefs.SetFloat("FileVersion", 0.0f);
             }
 
-            string versionText = Const.RemoteGameVersion;
-            StartCoroutine(CheckVersion(versionText));
+            StartCoroutine(CheckVersion(Const.RemoteGameVersion));
         }
 
 
-        private IEnumerator CheckVersion(string versionText)
+        private IEnumerator CheckVersion(string versionUrl)
         {
-            WWW vlink = new WWW(versionText);
+            WWW vlink = new WWW(versionUrl);
 
             yield return vlink;
             Settings.PrintLog("version is " + vlink.text);
