@@ -34,11 +34,11 @@ namespace Common
             BackgroundJobs.SoundController.GetInstance().PlayOnce(BackgroundJobs.SoundController.SOUND_TOGGLE);
             // The old value is cached so the saved preference and SetMusic both get the new state:
             // 1 when music was off and is now on, 0 when it was on and is now off.
-            bool _isMusicOnCache = _isMusicOn;
+            bool wasMusicOn = _isMusicOn;
             _isMusicOn = !_isMusicOn;
-            PlayerPrefs.SetInt("pref_music", _isMusicOnCache ? 0 : 1);
+            PlayerPrefs.SetInt("pref_music", wasMusicOn ? 0 : 1);
             SetMusicIcon();
-            BackgroundJobs.SoundController.GetInstance().SetMusic(!_isMusicOnCache);
+            BackgroundJobs.SoundController.GetInstance().SetMusic(!wasMusicOn);
             // The level-menu music is restarted after the music setting has been applied.
             BackgroundJobs.SoundController.GetInstance().PlayContinuous(BackgroundJobs.SoundController.SOUND_LEVELMENU_BG);
         }
