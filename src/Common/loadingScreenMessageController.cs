@@ -33,9 +33,7 @@ namespace Common
             // Expects a "data" array of objects with a "message" field; an empty array would make
             // the index out of range.
             int randomMessageId = Random.Range(0, jData["data"].Count);
-            string messageRetrieved = jData["data"][randomMessageId]["message"].ToString();
-
-            return messageRetrieved;
+            return jData["data"][randomMessageId]["message"].ToString();
         }
     }
 }
