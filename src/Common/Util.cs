@@ -8,15 +8,15 @@ namespace Common
     {
         /// <summary>
         /// Each cycle sets the flag, waits half the gap, then inverts it. For example a gap of 2
-        /// gives 1 second per state. The flag ends each cycle as !b.
+        /// gives 1 second per state. The flag ends each cycle as !value.
         /// </summary>
-        public static IEnumerator RepeatAnimation(Animator anim, string animationName, bool b, int repeatNumber, float repeatGap)
+        public static IEnumerator RepeatAnimation(Animator anim, string animationName, bool value, int repeatNumber, float repeatGap)
         {
             for (int i = 0; i < repeatNumber; i++)
             {
-                anim.SetBool(animationName, b);
+                anim.SetBool(animationName, value);
                 yield return new WaitForSeconds(repeatGap / 2);
-                anim.SetBool(animationName, !b);
+                anim.SetBool(animationName, !value);
                 yield return new WaitForSeconds(repeatGap / 2);
             }
         }
@@ -122,9 +122,9 @@ namespace Common
             var n = array.Length;
             for (var i = 0; i < n; i++)
             {
-                var r = i + _random.Next(n - i);
-                T temp = array[r];
-                array[r] = array[i];
+                var randomIndex = i + _random.Next(n - i);
+                T temp = array[randomIndex];
+                array[randomIndex] = array[i];
                 array[i] = temp;
             }
         }
