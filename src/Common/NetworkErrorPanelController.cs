@@ -54,7 +54,7 @@ namespace Common
             LoadingScreenController.GetInstance().NextSceneLoader("Game");
         }
 
-        void TurnWfiOn()
+        void TurnWifiOn()
         {
             SetWifiEnabled(true);
         }
@@ -62,7 +62,7 @@ namespace Common
         /// Returns whatever the Android WifiManager call returns; any exception is printed and
         /// gives false.
         /// </summary>
-        bool SetWifiEnabled(bool b)
+        bool SetWifiEnabled(bool enable)
         {
 
             AndroidJavaClass unity = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
@@ -72,7 +72,7 @@ namespace Common
                 {
                     using (AndroidJavaObject wifiManager = currentActivity.Call<AndroidJavaObject>("getSystemService", "wifi"))
                     {
-                        return wifiManager.Call<bool>("setWifiEnabled", b);
+                        return wifiManager.Call<bool>("setWifiEnabled", enable);
                     }
                 }
                 catch (System.Exception e)
