@@ -91,7 +91,7 @@ namespace GameStates
             // velocity so the vehicle does not keep its crash momentum.
             _vehicleObjectLocal.transform.position = CheckPointUpdates.LastCheckpointPosition;
             _vehicleObjectLocal.transform.rotation = CheckPointUpdates.LastCheckpointRotation;
-            _vehicleObjectLocal.GetComponent<Rigidbody>().velocity = new Vector3(0f, 0f, 0f);
+            _vehicleObjectLocal.GetComponent<Rigidbody>().velocity = Vector3.zero;
             GameStateController.GetInstance().PanelFailed.SetActive(false);
             _vehicleObjectLocal.GetComponent<Rigidbody>().isKinematic = false;
             Cameras.CameraFollow.GetInstance().Revolve(false);
