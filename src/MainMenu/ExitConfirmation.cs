@@ -54,7 +54,7 @@ namespace MainMenu
         {
             if (!Panel.activeSelf)
             {
-                SoundController.GetInstance().PlayOnce(15);
+                SoundController.GetInstance().PlayOnce(SoundController.SOUND_POPUP);
                 Panel.SetActive(true);
                 Loc.SetTextLarge(this.MessageTitle, "menu_exit_title", string.Empty, string.Empty);
                 Loc.SetTextMedium(this.MessageText, "menu_exit_detail", string.Empty, string.Empty);
@@ -65,7 +65,7 @@ namespace MainMenu
 
         public void Hide()
         {
-            SoundController.GetInstance().PlayOnce(15);
+            SoundController.GetInstance().PlayOnce(SoundController.SOUND_POPUP);
             Panel.SetActive(false);
         }
     }

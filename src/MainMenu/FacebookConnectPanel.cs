@@ -37,13 +37,13 @@ namespace MainMenu
 
         public void OnClickNotNow()
         {
-            SoundController.GetInstance().PlayOnce(11);
+            SoundController.GetInstance().PlayOnce(SoundController.SOUND_SELECT);
             gameObject.SetActive(false);
         }
 
         public void OnClickConnect()
         {
-            SoundController.GetInstance().PlayOnce(11);
+            SoundController.GetInstance().PlayOnce(SoundController.SOUND_SELECT);
             // Requires a FacebookControllerMini on the same object; the panel closes without
             // waiting for the login result.
             gameObject.GetComponent<FacebookControllerMini>().FBlogin();

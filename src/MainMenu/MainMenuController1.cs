@@ -129,7 +129,7 @@ namespace MainMenu
             VehicleSelectionController.GetInstance().UpdateText();
             UpdateIcons();
             BackgroundJobs.AdsController.GetInstance().HideBanner();
-            BackgroundJobs.SoundController.GetInstance().PlayContinuous(9);
+            BackgroundJobs.SoundController.GetInstance().PlayContinuous(BackgroundJobs.SoundController.SOUND_LEVELMENU_BG);
             AdjustFacebookConnectPanelVisibility();
             _askFeedback();
             _checkUpdate();
@@ -262,37 +262,37 @@ namespace MainMenu
             // Only debug builds show an interstitial ad when info is opened.
             if (Debug.isDebugBuild)
                 BackgroundJobs.AdsController.GetInstance().ShowInterstitalAd();
-            BackgroundJobs.SoundController.GetInstance().PlayOnce(15);
+            BackgroundJobs.SoundController.GetInstance().PlayOnce(BackgroundJobs.SoundController.SOUND_POPUP);
             InfoPanel.SetActive(true);
         }
 
         public void HideInfo()
         {
-            BackgroundJobs.SoundController.GetInstance().PlayOnce(11);
+            BackgroundJobs.SoundController.GetInstance().PlayOnce(BackgroundJobs.SoundController.SOUND_SELECT);
             InfoPanel.SetActive(false);
         }
 
         public void OnClickVelronoLogo()
         {
-            BackgroundJobs.SoundController.GetInstance().PlayOnce(11);
+            BackgroundJobs.SoundController.GetInstance().PlayOnce(BackgroundJobs.SoundController.SOUND_SELECT);
             Application.OpenURL("https://studio.example?from=android_driving_game");
         }
 
         public void OnClickMoreGames()
         {
-            BackgroundJobs.SoundController.GetInstance().PlayOnce(11);
+            BackgroundJobs.SoundController.GetInstance().PlayOnce(BackgroundJobs.SoundController.SOUND_SELECT);
             Application.OpenURL("https://play.google.com/store/search?q=pub%3A%20Velrono%20Games&c=apps");
         }
 
         public void OnClickModeTrial()
         {
-            BackgroundJobs.SoundController.GetInstance().PlayOnce(11);
+            BackgroundJobs.SoundController.GetInstance().PlayOnce(BackgroundJobs.SoundController.SOUND_SELECT);
             VehicleSelectionPanel.SetActive(true);
         }
 
         public void OnClickModeSigns()
         {
-            BackgroundJobs.SoundController.GetInstance().PlayOnce(11);
+            BackgroundJobs.SoundController.GetInstance().PlayOnce(BackgroundJobs.SoundController.SOUND_SELECT);
             // TestMode 1 selects the road-sign test and 2 the written test in the shared
             // WrittenTest scene.
             _QA.WrittenTestController.TestMode = 1;
@@ -301,7 +301,7 @@ namespace MainMenu
 
         public void OnClickModeMcq()
         {
-            BackgroundJobs.SoundController.GetInstance().PlayOnce(11);
+            BackgroundJobs.SoundController.GetInstance().PlayOnce(BackgroundJobs.SoundController.SOUND_SELECT);
             _QA.WrittenTestController.TestMode = 2;
             UnityEngine.SceneManagement.SceneManager.LoadScene("WrittenTest");
         }

@@ -52,23 +52,23 @@ namespace MainMenu
             // The click sound plays only after turning sound on, so it is heard with the new
             // setting.
             if (!isSoundOn)
-                BackgroundJobs.SoundController.GetInstance().PlayOnce(12);
+                BackgroundJobs.SoundController.GetInstance().PlayOnce(BackgroundJobs.SoundController.SOUND_TOGGLE);
         }
 
         public void ToggleMusic()
         {
-            BackgroundJobs.SoundController.GetInstance().PlayOnce(12);
+            BackgroundJobs.SoundController.GetInstance().PlayOnce(BackgroundJobs.SoundController.SOUND_TOGGLE);
             var isMusicOn = IsMusicOn();
             PlayerPrefs.SetInt("pref_music", isMusicOn ? 0 : 1);
             MainMenuController1.GetInstance().UpdateMusicIcon(!isMusicOn);
             BackgroundJobs.SoundController.GetInstance().SetMusic(!isMusicOn);
             // The menu music is restarted so turning music back on is audible right away.
-            BackgroundJobs.SoundController.GetInstance().PlayContinuous(9);
+            BackgroundJobs.SoundController.GetInstance().PlayContinuous(BackgroundJobs.SoundController.SOUND_LEVELMENU_BG);
         }
 
         public void SetEnglish()
         {
-            BackgroundJobs.SoundController.GetInstance().PlayOnce(12);
+            BackgroundJobs.SoundController.GetInstance().PlayOnce(BackgroundJobs.SoundController.SOUND_TOGGLE);
             PlayerPrefs.SetString("pref_language", "e");
             Common.Loc.CurrentLang = "e";
             Common.Loc.CurrentFont = Common.Loc.EnFont;
@@ -80,7 +80,7 @@ namespace MainMenu
 
         public void SetNepali()
         {
-            BackgroundJobs.SoundController.GetInstance().PlayOnce(12);
+            BackgroundJobs.SoundController.GetInstance().PlayOnce(BackgroundJobs.SoundController.SOUND_TOGGLE);
             PlayerPrefs.SetString("pref_language", "n");
             Common.Loc.CurrentLang = "n";
             Common.Loc.CurrentFont = Common.Loc.NpFont;
@@ -91,7 +91,7 @@ namespace MainMenu
 
         public void SetHindi()
         {
-            BackgroundJobs.SoundController.GetInstance().PlayOnce(12);
+            BackgroundJobs.SoundController.GetInstance().PlayOnce(BackgroundJobs.SoundController.SOUND_TOGGLE);
             PlayerPrefs.SetString("pref_language", "h");
             Common.Loc.CurrentLang = "h";
             Common.Loc.CurrentFont = Common.Loc.NpFont;
@@ -102,7 +102,7 @@ namespace MainMenu
 
         public void ToggleQuality()
         {
-            BackgroundJobs.SoundController.GetInstance().PlayOnce(12);
+            BackgroundJobs.SoundController.GetInstance().PlayOnce(BackgroundJobs.SoundController.SOUND_TOGGLE);
             var qualityLevels = QualitySettings.names;
             var qualityLevel = _getLastQualityIndex();
             // Cycles through all defined quality levels, wrapping from the last back to 0.
@@ -157,7 +157,7 @@ namespace MainMenu
 
         public void ToggleGender()
         {
-            BackgroundJobs.SoundController.GetInstance().PlayOnce(12);
+            BackgroundJobs.SoundController.GetInstance().PlayOnce(BackgroundJobs.SoundController.SOUND_TOGGLE);
             var isMale = Common.Settings.IsMale();
             // Gender is stored as "M" or "F" and flipped on each tap.
             Common.Settings.SetGender(isMale ? "F" : "M");

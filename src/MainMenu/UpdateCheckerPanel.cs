@@ -54,7 +54,7 @@ namespace MainMenu
         private void Show()
         {
             // Sound index 10 is the one this panel plays on opening.
-            BackgroundJobs.SoundController.GetInstance().PlayOnce(10);
+            BackgroundJobs.SoundController.GetInstance().PlayOnce(BackgroundJobs.SoundController.SOUND_NOTIFICATION);
             Panel.SetActive(true);
             // Each of these calls takes a localization key plus two extra string arguments, passed
             // empty here.

@@ -100,7 +100,7 @@ public class VehicleSelectionController : MonoBehaviour
     {
         // Sound index 11 is the selection sound. The current vehicle is stored before the scene
         // change so that Menu-Levels can read it.
-        BackgroundJobs.SoundController.GetInstance().PlayOnce(11);
+        BackgroundJobs.SoundController.GetInstance().PlayOnce(BackgroundJobs.SoundController.SOUND_SELECT);
         Common.Settings.SetCurrentVehicle("lev_b");
         SceneManager.LoadScene("Menu-Levels");
     }
@@ -111,7 +111,7 @@ public class VehicleSelectionController : MonoBehaviour
 
     public void SelectBike()
     {
-        BackgroundJobs.SoundController.GetInstance().PlayOnce(11);
+        BackgroundJobs.SoundController.GetInstance().PlayOnce(BackgroundJobs.SoundController.SOUND_SELECT);
         Common.Settings.SetCurrentVehicle("lev_a");
         SceneManager.LoadScene("Menu-Levels");
 
@@ -123,7 +123,7 @@ public class VehicleSelectionController : MonoBehaviour
 
     public void SelectScooter()
     {
-        BackgroundJobs.SoundController.GetInstance().PlayOnce(11);
+        BackgroundJobs.SoundController.GetInstance().PlayOnce(BackgroundJobs.SoundController.SOUND_SELECT);
         Common.Settings.SetCurrentVehicle("lev_k");
         SceneManager.LoadScene("Menu-Levels");
     }
@@ -134,7 +134,7 @@ public class VehicleSelectionController : MonoBehaviour
 
     public void SelectBus()
     {
-        BackgroundJobs.SoundController.GetInstance().PlayOnce(11);
+        BackgroundJobs.SoundController.GetInstance().PlayOnce(BackgroundJobs.SoundController.SOUND_SELECT);
         Common.Settings.SetCurrentVehicle("lev_g");
         SceneManager.LoadScene("Menu-Levels");
     }

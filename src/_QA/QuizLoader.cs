@@ -109,7 +109,7 @@ namespace _QA
         {
             // Moving on is blocked until this question has been answered.
             if (_currentQuestion.Ans <= 0) return;
-            SoundController.GetInstance().PlayOnce(11);
+            SoundController.GetInstance().PlayOnce(SoundController.SOUND_SELECT);
             // QId runs 0 to _questionsPerSession - 1, so the last question opens the final score
             // panel instead of advancing.
             if (_currentQuestion.QId < _questionsPerSession - 1) // except for last question
@@ -130,7 +130,7 @@ namespace _QA
         public void ButtonPreviousClicked()
         {
             if (_currentQuestion.QId <= 0) return;
-            SoundController.GetInstance().PlayOnce(11);
+            SoundController.GetInstance().PlayOnce(SoundController.SOUND_SELECT);
             _currentQuestion = _currentSessionQuestions[_currentQuestion.QId - 1];
             _displayQuestion();
             _displayScore();
@@ -368,11 +368,11 @@ namespace _QA
             if (_currentQuestion.CorrectAns == option)
             {
                 _score++;
-                SoundController.GetInstance().PlayOnce(12);
+                SoundController.GetInstance().PlayOnce(SoundController.SOUND_TOGGLE);
             }
             else
             {
-                SoundController.GetInstance().PlayOnce(15);
+                SoundController.GetInstance().PlayOnce(SoundController.SOUND_POPUP);
             }
 
             _keepScore();
