@@ -295,14 +295,14 @@ namespace MainMenu
             BackgroundJobs.SoundController.GetInstance().PlayOnce(BackgroundJobs.SoundController.SOUND_SELECT);
             // TestMode 1 selects the road-sign test and 2 the written test in the shared
             // WrittenTest scene.
-            _QA.WrittenTestController.TestMode = 1;
+            _QA.WrittenTestController.TestMode = _QA.WrittenTestController.Sign;
             UnityEngine.SceneManagement.SceneManager.LoadScene("WrittenTest");
         }
 
         public void OnClickModeMcq()
         {
             BackgroundJobs.SoundController.GetInstance().PlayOnce(BackgroundJobs.SoundController.SOUND_SELECT);
-            _QA.WrittenTestController.TestMode = 2;
+            _QA.WrittenTestController.TestMode = _QA.WrittenTestController.Mcq;
             UnityEngine.SceneManagement.SceneManager.LoadScene("WrittenTest");
         }
 
