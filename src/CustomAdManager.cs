@@ -125,7 +125,7 @@ public class CustomAdManager : MonoBehaviour
         }
 
         jsonstring = www.text;
-        File.WriteAllText(jsonFilePath, $"{jsonstring}");
+        File.WriteAllText(jsonFilePath, jsonstring);
         Debug.Log(jsonstring);
 
         try
@@ -171,7 +171,7 @@ public class CustomAdManager : MonoBehaviour
     IEnumerator DownloadVideo()
     {
         randomIndex = UnityEngine.Random.Range(0, adsList.Count);
-        using WWW videoURL = new WWW(adsList[randomIndex].videoLink.ToString());
+        using WWW videoURL = new WWW(adsList[randomIndex].videoLink);
 
         while (!videoURL.isDone)
         {
@@ -202,7 +202,7 @@ public class CustomAdManager : MonoBehaviour
 
         // image download
 
-        using WWW imageURL = new WWW(adsList[randomIndex].imageLink.ToString());
+        using WWW imageURL = new WWW(adsList[randomIndex].imageLink);
 
         while (!imageURL.isDone)
         {

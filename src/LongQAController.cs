@@ -99,7 +99,7 @@ public class LongQAController : MonoBehaviour {
         GameObject obj;
         // The shared qTxt, aTxt and qnTxt fields point to the newest box, so callers must fill it
         // before making the next one.
-        obj = Instantiate(QuestionObj, Content) as GameObject;
+        obj = Instantiate(QuestionObj, Content);
         // Scale is reset to 1 so the parent's scale does not carry over into the new box.
         obj.transform.localScale = new Vector3(1, 1, 1);
         qTxt = obj.transform.Find("QuestionText").GetComponent<Text>();

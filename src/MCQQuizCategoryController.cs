@@ -74,7 +74,7 @@ public class MCQQuizCategoryController : MonoBehaviour {
                 // variable.
                 int myint = i;
                 GameObject obj;
-                obj = Instantiate(CatButtonObj, Content) as GameObject;
+                obj = Instantiate(CatButtonObj, Content);
                 obj.transform.localScale = new Vector3(1, 1, 1);
                 Button newButton = obj.GetComponent<Button>();
                 // The buttons are square and sized at 1/7.5 of the screen width, for example 144

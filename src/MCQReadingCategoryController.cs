@@ -55,7 +55,7 @@ public class MCQReadingCategoryController : MonoBehaviour
             // Copy of i for the click handler. Capturing i itself would give every button the
             // final loop value, MCQCatSize.
             int j=i;
-            GameObject CatButton= (GameObject)Instantiate(CatButtonObj,Content);
+            GameObject CatButton= Instantiate(CatButtonObj,Content);
 
             string ImagePath=jData["Categories"][i]["catImagePath"].ToString();
             

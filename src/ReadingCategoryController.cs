@@ -29,7 +29,7 @@ public class ReadingCategoryController : MonoBehaviour {
 
         // Needs an active object tagged BackButton. If none is found, the lookup returns null and
         // Start throws here, before any label is set.
-        BackButton= (Button) GameObject.FindGameObjectWithTag("BackButton").GetComponent<Button>();
+        BackButton= GameObject.FindGameObjectWithTag("BackButton").GetComponent<Button>();
         BackButton.onClick.AddListener(()=> {
           GoToCategoryMenu();
         });

@@ -43,7 +43,7 @@ public class ReadingCategoryController1 : MonoBehaviour
         }
         // Needs an active object tagged BackButton, or the lookup returns null and Start throws
         // here.
-        BackButton= (Button) GameObject.FindGameObjectWithTag("BackButton").GetComponent<Button>();
+        BackButton= GameObject.FindGameObjectWithTag("BackButton").GetComponent<Button>();
         BackButton.onClick.AddListener(()=> {
           GoToLearningMenu();
         });

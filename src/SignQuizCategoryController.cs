@@ -48,7 +48,7 @@ public class SignQuizCategoryController : MonoBehaviour
         SignCatSize=jData["Categories"].Count;
         for(int i=0;i<SignCatSize;i++){
             int j=i;
-            GameObject CatButton= (GameObject)Instantiate(CatButtonObj,Content);
+            GameObject CatButton= Instantiate(CatButtonObj,Content);
             CatButton.transform.localScale=new Vector3(1,1,1);
             Button SelCat=CatButton.GetComponent<Button>();
             Text Catname=SelCat.GetComponentInChildren<Text>();

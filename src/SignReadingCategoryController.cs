@@ -55,7 +55,7 @@ public class SignReadingCategoryController : MonoBehaviour
             // Copy of i for the click handler. Capturing i itself would give every button
             // SignCatSize.
             int j=i;
-            GameObject CatButton= (GameObject)Instantiate(CatButtonObj,Content);
+            GameObject CatButton= Instantiate(CatButtonObj,Content);
 
             string ImagePath=jData["Categories"][i]["catImagePath"].ToString();
             

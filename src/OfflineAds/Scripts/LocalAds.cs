@@ -140,7 +140,7 @@ namespace OfflineAds.Scripts
             _localAdsJsonstring = www.text;
             // The feed is round-tripped through the file so GetJsonData always parses the saved
             // copy.
-            File.WriteAllText(_localAdsJsonFilePath, $"{_localAdsJsonstring}");
+            File.WriteAllText(_localAdsJsonFilePath, _localAdsJsonstring);
 
             try
             {
