@@ -121,8 +121,7 @@ public class SignReadingCategoryController : MonoBehaviour
         byte[] imgbyte=File.ReadAllBytes(ImagePath);
         Texture2D texture2D=new Texture2D(1,1);
         texture2D.LoadImage(imgbyte);
-        Sprite sprite=Sprite.Create(texture2D,new Rect(0f,0f,texture2D.width,texture2D.height),new Vector2(0.5f,0.5f),100);
-        return sprite;
+        return Sprite.Create(texture2D,new Rect(0f,0f,texture2D.width,texture2D.height),new Vector2(0.5f,0.5f),100);
     }
 
 }

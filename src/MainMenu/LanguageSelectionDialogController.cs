@@ -97,8 +97,7 @@ namespace MainMenu
 
         void OpenPrivacyPolicy()
         {
-            string url = "https://games.studio.example/api/driving-test/privacy.html";
-            Application.OpenURL(url);
+            Application.OpenURL("https://games.studio.example/api/driving-test/privacy.html");
         }
     }
 }

@@ -168,8 +168,7 @@ namespace MainMenu
 
         private void _checkUpdate()
         {
-            var isInUpdatePeriod = Util.ShouldShowUpdatePrompt();
-            UpdateNotifButton.SetActive(isInUpdatePeriod);
+            UpdateNotifButton.SetActive(Util.ShouldShowUpdatePrompt());
             StartCoroutine(Util.CheckForNewVersion());
         }
 

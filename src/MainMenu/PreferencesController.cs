@@ -145,8 +145,7 @@ namespace MainMenu
             // Any other saved level keeps its own index; an unknown saved name falls back to the
             // medium index.
             var saved = System.Array.IndexOf(qualityLevels, quality);
-            var qualityLevel = quality.Equals(qualityLevels[l]) ? l : quality.Equals(qualityLevels[h]) ? h : saved >= 0 ? saved : m;
-            return qualityLevel;
+            return quality.Equals(qualityLevels[l]) ? l : quality.Equals(qualityLevels[h]) ? h : saved >= 0 ? saved : m;
         }
 
         public static string GetQuality()

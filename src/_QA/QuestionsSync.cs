@@ -43,8 +43,7 @@ namespace _QA
 			{
 				yield break;
 			}
-			string data = connection.text;
-			_write(Common.Const.FileQuestionsText, data);
+			_write(Common.Const.FileQuestionsText, connection.text);
 			PlayerPrefs.SetInt("question_text_fetched", Common.Util.GetToday());
 		}
 
@@ -52,13 +51,11 @@ namespace _QA
 		{
 			if (!File.Exists(Common.Const.FileQuestionsText))
 			{
-				string assetData = (Resources.Load("Questions/mcq-text") as TextAsset).text;
-				_write(Common.Const.FileQuestionsText, assetData);
+				_write(Common.Const.FileQuestionsText, (Resources.Load("Questions/mcq-text") as TextAsset).text);
 			}
 			if (!File.Exists(Common.Const.FileQuestionsTextEng))
 			{
-				string assetData = (Resources.Load("Questions/questionsEng") as TextAsset).text;
-				_write(Common.Const.FileQuestionsTextEng, assetData);
+				_write(Common.Const.FileQuestionsTextEng, (Resources.Load("Questions/questionsEng") as TextAsset).text);
 			}
 		}
 
