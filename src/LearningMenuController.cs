@@ -176,7 +176,7 @@ public class LearningMenuController : MonoBehaviour {
     {
         msgPanel.SetActive(false);
             //Find components
-            Text Lavel = GameObject.FindGameObjectWithTag("MainMenuLabel").GetComponent<Text>();
+            Text Label = GameObject.FindGameObjectWithTag("MainMenuLabel").GetComponent<Text>();
             // These lookups need objects with these tags in the scene. Otherwise Start stops here
             // before the panel is hidden.
             Text Button1 = GameObject.FindGameObjectWithTag("WrittenTestButton").GetComponent<Button>().GetComponentInChildren<Text>();

@@ -61,7 +61,7 @@ namespace MainMenu
         private string _jstringImage;
         private string _jstringLongQa;
         private JsonData _jData;
-        private float _fileVsersion;
+        private float _fileVersion;
 
         public static MainMenuController1 GetInstance()
         {
