@@ -25,7 +25,7 @@ public class LongQAController : MonoBehaviour {
     Text qTxt;
     Text aTxt;
     Text qnTxt;
-    string pathImage;
+    string jsonPath;
     private Button AnsBtn;
 
     /** variable to disabled warning dialog **/
@@ -51,9 +51,9 @@ public class LongQAController : MonoBehaviour {
         categoryIndex = 1;
         // The file is read from persistent data, not from Resources, so it must have been written
         // there before this scene opens.
-        pathImage = Application.persistentDataPath + "/Resources/OfflineData/LongQAOffline.json";
+        jsonPath = Application.persistentDataPath + "/Resources/OfflineData/LongQAOffline.json";
 
-        jsonstring = File.ReadAllText(pathImage);
+        jsonstring = File.ReadAllText(jsonPath);
         JsonToArrayList(jsonstring);
         // GetQuestions assigns agreementToggle, so it must run before the prefs check below that
         // uses the toggle.

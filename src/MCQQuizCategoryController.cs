@@ -72,7 +72,7 @@ public class MCQQuizCategoryController : MonoBehaviour {
             {
                 // Copied so that each click handler captures its own index instead of the loop
                 // variable.
-                int myint = i;
+                int catIndex = i;
                 GameObject obj;
                 obj = Instantiate(CatButtonObj, Content);
                 obj.transform.localScale = new Vector3(1, 1, 1);
@@ -84,12 +84,12 @@ public class MCQQuizCategoryController : MonoBehaviour {
                 Text Title = newButton.transform.GetChild(2).GetComponent<Text>();
                 // The stored high score is shown at half its value as a percent, so a score of 200
                 // reads "100%". A missing key reads 0.
-                Title.text = "" + (PlayerPrefs.GetInt("HiScoreMCQ" + myint) * 0.5f) + "%";
+                Title.text = "" + (PlayerPrefs.GetInt("HiScoreMCQ" + catIndex) * 0.5f) + "%";
 
                 Image progress = newButton.transform.GetChild(4).GetComponent<Image>();
                 // The factor is 0.005 per point, so a score of 200 fills the ring, matching the
                 // 100% label.
-                progress.fillAmount = PlayerPrefs.GetInt("HiScoreMCQ" + myint) * 0.05f * 0.1f;
+                progress.fillAmount = PlayerPrefs.GetInt("HiScoreMCQ" + catIndex) * 0.05f * 0.1f;
 
                 // In the title array, index 1 is used for language "e" and index 0 for any other
                 // or missing setting. Each uses its own font.
@@ -106,7 +106,7 @@ public class MCQQuizCategoryController : MonoBehaviour {
 
                 newButton.onClick.AddListener(() => {
                     // The chosen category index is passed to the quiz scene through prefs.
-                    PlayerPrefs.SetInt("MCQCatIndex", myint);
+                    PlayerPrefs.SetInt("MCQCatIndex", catIndex);
                     SceneManager.LoadScene("QuizMCQ1");
 
                 });

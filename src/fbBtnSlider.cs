@@ -14,11 +14,11 @@ public class fbBtnSlider : MonoBehaviour {
 
 		// Resets the time scale in case a paused scene led here.
 		Time.timeScale = 1;
-		fBtn.onClick.AddListener (() => gBtnClicked ());
+		fBtn.onClick.AddListener (() => fBtnClicked ());
 
 	}
 	
-	private void gBtnClicked () {
+	private void fBtnClicked () {
 		// The static flag, not the animator, is the source of truth; each tap inverts it and the
 		// animator follows.
 		if (expanded) {
