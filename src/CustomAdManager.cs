@@ -114,7 +114,7 @@ public class CustomAdManager : MonoBehaviour
             yield break;
         }
 
-        if (!File.Exists(dirPath + "/jsonFile.json"))
+        if (!File.Exists(jsonFilePath))
         {
             if (!Directory.Exists(dirPath))
             {

@@ -127,7 +127,7 @@ namespace OfflineAds.Scripts
                 yield return new WaitForSeconds(0.5f);
             }
 
-            if (!File.Exists(_dirPath + "/jsonFile.json"))
+            if (!File.Exists(_localAdsJsonFilePath))
             {
                 if (!Directory.Exists(_dirPath))
                 {
