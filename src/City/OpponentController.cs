@@ -108,14 +108,9 @@ namespace City
             }
             else
             {
-                if (_distance > 5f && Wc[0].rpm < 100)
-                {
-                    Wc[0].motorTorque = Wc[1].motorTorque = _motorForce * 2;
-
-                }
                 _brakeForce = 0;
             }
-            // Runs after the branch and keeps the doubled torque set above when far and slow.
+            // Far from the waypoint and below 100 rpm, the front wheels get double torque.
             Wc[0].motorTorque = Wc[1].motorTorque = _distance > 5f && Wc[0].rpm < 100 ? _motorForce * 2 : _motorForce;
             Wc[0].brakeTorque = Wc[1].brakeTorque = _brakeForce;
         }
